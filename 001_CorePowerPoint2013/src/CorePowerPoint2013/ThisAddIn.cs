@@ -1,0 +1,422 @@
+using Microsoft.Office.Tools.Ribbon;
+using System;
+using System.Diagnostics;
+using System.Windows.Forms;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.PowerPoint;
+using System.IO;
+using System.Threading.Tasks;
+using CoreShared2013;
+
+namespace CorePowerPoint2013
+{
+    [Microsoft.VisualStudio.Tools.Applications.Runtime.StartupObjectAttribute(0)]
+    [System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.Demand, Name = "FullTrust")]
+    public sealed partial class ThisAddIn : Microsoft.Office.Tools.AddInBase, IAppInt, IAppIntOperations
+    {
+        public CommandCallbackHandlers CommandHandlers { get { return _commandHandlers; } set { _commandHandlers = value; } }
+
+        public static async Task<bool> CheckRibbonFlagsAsync(Presentation pres) 
+        {
+            if (pres != null)
+            {
+                string userID = "";
+                string docID = "";
+                TorbeTix.Core.Instance().GetUserIDDocID(pres.Path, ref userID, ref docID);
+                await CommandCallbackHandlerPPTBase.TestFileFlagAsync(docID, userID);
+            }
+            else
+            {
+                await CommandCallbackHandlerPPTBase.TestAppFlagAsync();
+            }
+            
+            if (VerbManager.Ribbon != null)
+                VerbManager.Ribbon.Invalidate();
+            return true;
+            
+        }
+
+        private void ThisAddIn_Shutdown(object sender, EventArgs e)
+        {
+            
+        }
+
+        public async Task<bool> SaveDocumentToCore()
+        {
+            bool retval = false;
+            try
+            {
+                var ActivePresentation = Globals.ThisAddIn.Application.ActivePresentation;
+                string fileType = "pptx"; // Default for a new document
+                string fileName = ActivePresentation.FullName;
+
+                string directoryName = Path.GetDirectoryName(fileName);
+                // existing file
+                if ((directoryName != null) && (directoryName.Length > 0))
+                {
+                    fileType = Path.GetExtension(fileName);
+                    fileType = fileType.Trim(new char[] { '.' });
+                    fileName = Path.GetFileNameWithoutExtension(fileName);
+                }
+
+                // Do not sync ribbon toggle files, just save them
+                if (ActivePresentation.Path.Contains(".otcoresettings"))
+                {
+                    ActivePresentation.Save();
+                    retval = true;
+                }
+                else
+                    retval = await TorbeTix.Core.Instance().SaveFile(this, fileName, fileType, new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), null);
+
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(ex.Message);
+            }
+
+            return retval;
+        }
+
+
+        public async Task<bool> OpenDocumentFromCore()
+        {
+            Logger.Info("PPT: Calling OpenDocmentFromCore");
+
+            bool retval = false;
+            long windowHandle = 0;
+            if(Application.Presentations.Count>0) 
+                windowHandle = Application.ActiveWindow.HWND;
+            OpenFileInfo fileInfo = await TorbeTix.Core.Instance().OpenFile(new WindowWrapper(new IntPtr(windowHandle)));
+
+            if (fileInfo.FilePath != null && fileInfo.FilePath.Length > 0 && File.Exists(fileInfo.FilePath))
+            {
+
+                retval = true;
+
+                var openedPresentation = Globals.ThisAddIn.Application.Presentations.Open(fileInfo.FilePath, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
+                CheckRibbonFlagsAsync(openedPresentation);
+            }
+
+            return retval;
+        }
+
+        public async Task<bool> InsertPictureFromCore()
+        {
+            var retval = false;
+            var sourceFiles = await TorbeTix.Core.Instance().DownloadFiles(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)));
+
+            if (sourceFiles.Count > 0)
+            {
+                retval = true;
+                foreach (string newFullName in sourceFiles)
+                {
+                    if (Globals.ThisAddIn.Application.ActiveWindow.ActivePane.ViewType == PpViewType.ppViewSlideMaster)
+                    {
+                        Globals.ThisAddIn.Application.ActiveWindow.Presentation.SlideMaster.Shapes.AddPicture(newFullName, MsoTriState.msoFalse, MsoTriState.msoTrue, 0, 0, -1, -1);
+                    }
+                    else
+                    {
+                        Globals.ThisAddIn.Application.ActiveWindow.Selection.SlideRange.Shapes.AddPicture(newFullName, MsoTriState.msoFalse, MsoTriState.msoTrue, 0, 0, -1, -1).Select(MsoTriState.msoTrue);
+                    }
+                }
+            }
+
+            return retval;
+        }
+
+
+        public async Task<bool> EditTags()
+        {
+            var retval = false;
+            var activePresentation = Globals.ThisAddIn.Application.ActivePresentation;
+            retval = await TorbeTix.Core.Instance().EditTags(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
+            return retval;
+        }
+
+
+        public async Task<bool> EditCollaborators()
+        {
+            var retval = false;
+            var activePresentation = Globals.ThisAddIn.Application.ActivePresentation;
+            retval = await TorbeTix.Core.Instance().EditCollaborators(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
+            return retval;
+        }
+
+
+        public async Task<bool> EditComments()
+        {
+            var retval = false;
+            var activePresentation = Globals.ThisAddIn.Application.ActivePresentation;
+            retval = await TorbeTix.Core.Instance().EditComments(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
+            return retval;
+        }
+
+
+        public async Task<bool> EditMetaData()
+        {
+            var retval = false;
+            var activePresentation = Globals.ThisAddIn.Application.ActivePresentation;
+            retval = await TorbeTix.Core.Instance().EditMetaData(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
+            return retval;
+        }
+
+        void PowerPoint_event_PresentationSave(Presentation Pres)
+        {
+            CleanRecent.RemoveFileFromRecent(Pres);
+        }
+
+        private void PowerPoint_event_PresentationOpen(Presentation Pres)
+        {
+            try
+            {
+                CleanRecent.RemoveFileFromRecent(Pres);
+                CheckRibbonFlagsAsync(Pres);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void PowerPoint_event_WindowActivate(Presentation Pres, DocumentWindow wnd)
+        {
+            try
+            {
+                CheckRibbonFlagsAsync(Pres);
+            }
+            catch (Exception)
+            {
+            }
+        }
+  
+
+        #region VSTO generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InternalStartup()
+        {
+            this.Startup += new System.EventHandler(ThisAddIn_Startup);
+            this.Shutdown += new System.EventHandler(ThisAddIn_Shutdown);
+        }
+        
+        #endregion
+
+        protected override Microsoft.Office.Core.IRibbonExtensibility CreateRibbonExtensibilityObject()
+        {
+            CommandHandlers.AddHandler("Core", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters() { commandIDs = { "Core" }, labelID = StringID.account }));
+            if (_verbManager == null)
+                _verbManager = new VerbManager(this);
+            return _verbManager;
+        }
+
+
+
+        public void OpenFile(string path)
+        {
+            Application.Presentations.Open(path, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
+        }
+
+
+        public void SaveFile(string path)
+        {
+            try
+            {
+                var activePresentation = Application.ActivePresentation;
+
+                //If the active file is PowerPoint is don't have a path (new file) or is not part of CoreCloud in progress then just save it.
+                // Path in the case of a CoreCloud PowerPoint is https://.... This is hard coded here frankly and should probably be changed at some point
+                if (activePresentation.Path.Length > 0 && !activePresentation.Path.StartsWith("https://"))
+                    activePresentation.Save();
+                else
+                    activePresentation.SaveAs(Path.Combine(path, Guid.NewGuid().ToString()), PpSaveAsFileType.ppSaveAsDefault, MsoTriState.msoTriStateMixed);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void InsertPicture(string path)
+        {
+            if (Application.ActiveWindow.ActivePane.ViewType == PpViewType.ppViewSlideMaster)
+            {
+                Application.ActiveWindow.Presentation.SlideMaster.Shapes.AddPicture(path, MsoTriState.msoFalse, MsoTriState.msoTrue, 0, 0, -1, -1);
+            }
+            else
+            {
+                Application.ActiveWindow.Selection.SlideRange.Shapes.AddPicture(path, MsoTriState.msoFalse, MsoTriState.msoTrue, 0, 0, -1, -1).Select(MsoTriState.msoTrue);
+            }
+        }
+
+        public string GetFileDirectory()
+        {
+            return Application.ActivePresentation.Path;
+        }
+
+        public void CloseFile()
+        {
+            Application.ActivePresentation.Close();
+        }
+
+        public string GetFilePath()
+        {
+            return Application.ActivePresentation.FullName;
+        }
+
+        public void InsertFile(string path)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GetUIXML(string id)
+        {
+            string retXML = null;
+            switch (id)
+            {
+                case "Microsoft.PowerPoint.Presentation":
+                    retXML = global::CorePowerPoint2013.Properties.Resources.PowerPointRibbon.ToString();
+                    break;
+            }
+            return retXML;
+        }
+
+        #region VSTO Designer generated code
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        protected override void Initialize()
+        {
+            base.Initialize();
+            this.Application = this.GetHostItem<Microsoft.Office.Interop.PowerPoint.Application>(typeof(Microsoft.Office.Interop.PowerPoint.Application), "Application");
+            Globals.ThisAddIn = this;
+            System.Windows.Forms.Application.EnableVisualStyles();
+            this.InitializeCachedData();
+            this.InitializeControls();
+            this.InitializeComponents();
+            this.InitializeData();
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        protected override void FinishInitialization()
+        {
+            this.InternalStartup();
+            this.OnStartup();
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        protected override void InitializeDataBindings()
+        {
+            this.BeginInitialization();
+            this.BindToData();
+            this.EndInitialization();
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        private void InitializeCachedData()
+        {
+            if (this.DataHost == null)
+            {
+                return;
+            }
+            if (((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).IsCacheInitialized)
+            {
+                ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).FillCachedData(this);
+            }
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        private void InitializeData()
+        {
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        private void BindToData()
+        {
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        private void StartCaching(string MemberName)
+        {
+            ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).StartCaching(this, MemberName);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        private void StopCaching(string MemberName)
+        {
+            ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).StopCaching(this, MemberName);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        private bool IsCached(string MemberName)
+        {
+            return ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).IsCached(this, MemberName);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        private void BeginInitialization()
+        {
+            this.BeginInit();
+            this.CustomTaskPanes.BeginInit();
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        private void EndInitialization()
+        {
+            this.CustomTaskPanes.EndInit();
+            this.EndInit();
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        private void InitializeControls()
+        {
+            this.CustomTaskPanes = Globals.Factory.CreateCustomTaskPaneCollection(null, null, "CustomTaskPanes", "CustomTaskPanes", this);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        private void InitializeComponents()
+        {
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        private bool NeedsFill(string MemberName)
+        {
+            return ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).NeedsFill(this, MemberName);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "11.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        protected override void OnShutdown()
+        {
+            ((System.IDisposable)this.CustomTaskPanes).Dispose();
+            base.OnShutdown();
+        }
+
+        #endregion
+
+    }
+}
