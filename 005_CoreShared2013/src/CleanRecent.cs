@@ -40,7 +40,7 @@ namespace CoreShared2013
                     if (Config.instance != null)
                     {
                         Logger.Info("Removing Recent Files");
-                        dynamic recentfiles = Config.instance.RecentFiles;
+                        dynamic recentfiles = ((dynamic)Config.instance).RecentFiles;
                         if (recentfiles != null)
                             foreach (dynamic x in recentfiles)
                                 if (x.Path.Contains(".otcoresettings"))

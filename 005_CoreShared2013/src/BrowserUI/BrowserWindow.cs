@@ -120,8 +120,8 @@ namespace CoreShared2013.BrowserUI
                 // the stored Uri is left unchanged.
                 if (v.Major < 10)
                 {
-                    this.webBrowserCtrl.Document.Write(string.Empty);
-                    string uic = CoreShared2013.BrowserUI.SharedResources.GetUnsupportedBrowserHTML();
+                    this.webBrowserCtrl.Document?.Write(string.Empty);
+                    string uic = CoreShared2013.SharedResources.GetUnsupportedBrowserHTML();
                     webBrowserCtrl.DocumentText = uic;
                     return;
                 }

@@ -33,7 +33,7 @@ namespace CoreShared2013.BrowserUI
             }
         }
 
-        public DownloadPage(string url, SocketIOClient.SocketIO socket, bool bOpen = false)
+        public DownloadPage(string url, SocketIO socket, bool bOpen = false)
         {
             if (bOpen)
             {

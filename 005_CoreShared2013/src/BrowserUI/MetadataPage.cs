@@ -21,7 +21,7 @@ namespace CoreShared2013.BrowserUI
             URI = new Uri(url);
             webBrowserCtrl.Url = URI;
             FormClosing += MetadataPage_FormClosing;
-            _socket = new SocketIO(@"http://localhost:" + Config.myPort, "officeService");
+            _socket = new SocketIO(Config.trayUrl, "officeService");
             _socket.On("MetadataComplete", data =>
             {
                 this.DialogResult = DialogResult.OK;

@@ -20,7 +20,7 @@ namespace CoreShared2013.BrowserUI
 			URI = new Uri(url);
 			webBrowserCtrl.Url = URI;
 			FormClosing += MergeCopyPage_FormClosing;
-			_socket = new SocketIO(@"http://localhost:" + Config.myPort, "officeService");
+			_socket = new SocketIO(Config.trayUrl, "officeService");
 			_socket.On("MoveCopyComplete", data =>
 			{
 				this.DialogResult = DialogResult.OK;

@@ -32,7 +32,7 @@ namespace CoreShared2013.BrowserUI
             bool bRes = false;
             // Socket events arrive off the UI thread, so the document close and reopen is
             // marshalled through Invoke.
-            bRes = _socket.On("OKToSave", data =>
+            bRes = _socket.On("OKToSave", (dynamic data) =>
             {
                 try
                 {
@@ -70,7 +70,7 @@ namespace CoreShared2013.BrowserUI
                 DialogResult = DialogResult.OK;
             });
             // Same sequence as "OKToSave", run when the service reports a save by file name.
-            bRes = _socket.On("FileNameSave", data =>
+            bRes = _socket.On("FileNameSave", (dynamic data) =>
             {
                 try
                 {

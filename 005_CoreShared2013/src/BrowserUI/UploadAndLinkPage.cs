@@ -34,7 +34,7 @@ namespace CoreShared2013.BrowserUI
 
 
 
-        public UploadAndLinkPage(string url, List<Core.SimpleFileInfo> fileInfoList, SocketIOClient.SocketIO socket)
+        public UploadAndLinkPage(string url, List<SimpleFileInfo> fileInfoList, SocketIO socket)
         {
             // Fills URLMap from share link to file name, then closes the dialog.
             socket.On("LinksCreated", data =>

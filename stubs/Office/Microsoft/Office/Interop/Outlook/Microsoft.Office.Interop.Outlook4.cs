@@ -1,21 +1,18 @@
+// Stand-in for the Office interop assemblies (not the real Office): the types the add-ins call, with their shapes.
 using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Outlook
 {
     /// <summary>
-    /// TypeIdentifier embeds only these local type definitions; the GUID and name must match the
-    /// Outlook type library exactly or the types will not unify at runtime.
+    /// The GUID and name match the Outlook type library.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ApplicationEvents_QuitEventHandler")]
     public delegate void ApplicationEvents_QuitEventHandler();
 
     /// <summary>
     /// Only the members used are declared; each DispId must match the type library, because calls
     /// are dispatched by id, not by name or position.
     /// </summary>
-    [ComImport]
     [Guid("00063007-0000-0000-C000-000000000046")]
-    [TypeIdentifier]
     public interface Attachment
     {
         string FileName
@@ -67,9 +64,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// Enumerating walks the COM collection; each yielded item is a COM reference the caller holds
     /// until release.
     /// </summary>
-    [ComImport]
     [Guid("0006303C-0000-0000-C000-000000000046")]
-    [TypeIdentifier]
     public interface Attachments : System.Collections.IEnumerable
     {
         int Count
@@ -104,66 +99,47 @@ namespace Microsoft.Office.Interop.Outlook
         void Remove([In] int Index);
     }
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ExplorerEvents_10_AttachmentSelectionChangeEventHandler")]
     public delegate void ExplorerEvents_10_AttachmentSelectionChangeEventHandler();
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ExplorerEvents_10_InlineResponseCloseEventHandler")]
     public delegate void ExplorerEvents_10_InlineResponseCloseEventHandler();
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ExplorerEvents_10_InlineResponseEventHandler")]
     public delegate void ExplorerEvents_10_InlineResponseEventHandler([MarshalAs(UnmanagedType.IDispatch)] object Item);
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ExplorerEvents_ActivateEventHandler")]
     public delegate void ExplorerEvents_ActivateEventHandler();
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler")]
     public delegate void ExplorerEvents_CloseEventHandler();
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ExplorerEvents_FolderSwitchEventHandler")]
     public delegate void ExplorerEvents_FolderSwitchEventHandler();
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ExplorerEvents_SelectionChangeEventHandler")]
     public delegate void ExplorerEvents_SelectionChangeEventHandler();
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ExplorersEvents_NewExplorerEventHandler")]
     public delegate void ExplorersEvents_NewExplorerEventHandler([In] [MarshalAs(UnmanagedType.Interface)] Explorer Explorer);
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.InspectorEvents_10_AttachmentSelectionChangeEventHandler")]
     public delegate void InspectorEvents_10_AttachmentSelectionChangeEventHandler();
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.InspectorEvents_ActivateEventHandler")]
     public delegate void InspectorEvents_ActivateEventHandler();
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler")]
     public delegate void InspectorEvents_CloseEventHandler();
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.InspectorsEvents_NewInspectorEventHandler")]
     public delegate void InspectorsEvents_NewInspectorEventHandler([In] [MarshalAs(UnmanagedType.Interface)] Inspector Inspector);
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ItemEvents_10_AttachmentRemoveEventHandler")]
     public delegate void ItemEvents_10_AttachmentRemoveEventHandler([In] [MarshalAs(UnmanagedType.Interface)] Attachment Attachment);
 
     /// <summary>
     /// Setting Cancel to true stops Outlook from reading the attachment.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ItemEvents_10_BeforeAttachmentReadEventHandler")]
     public delegate void ItemEvents_10_BeforeAttachmentReadEventHandler([In] [MarshalAs(UnmanagedType.Interface)] Attachment Attachment, [In] [Out] ref bool Cancel);
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ItemEvents_10_CloseEventHandler")]
     public delegate void ItemEvents_10_CloseEventHandler([In] [Out] ref bool Cancel);
 
     /// <summary>
     /// Setting Cancel to true stops the send.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ItemEvents_10_SendEventHandler")]
     public delegate void ItemEvents_10_SendEventHandler([In] [Out] ref bool Cancel);
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ItemsEvents_ItemAddEventHandler")]
     public delegate void ItemsEvents_ItemAddEventHandler([In] [MarshalAs(UnmanagedType.IDispatch)] object Item);
 
-    [ComImport]
     [Guid("00063006-0000-0000-C000-000000000046")]
-    [TypeIdentifier]
     public interface MAPIFolder
     {
         Items Items
@@ -178,7 +154,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// Enum values are the type library's numbers and must not be renumbered; the gaps are
     /// intentional.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlAttachmentType")]
     public enum OlAttachmentType
     {
         olByValue = 1,
@@ -190,7 +165,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// Values must match the Outlook constants; they are passed straight to Outlook as is.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlSaveAsType")]
     public enum OlSaveAsType
     {
         olTXT = 0,
@@ -209,7 +183,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// Values must match the type library; the gaps between them are part of it.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlUserPropertyType")]
     public enum OlUserPropertyType
     {
         olOutlookInternal = 0,
@@ -228,7 +201,6 @@ namespace Microsoft.Office.Interop.Outlook
         olSmartFrom = 22,
     }
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlViewType")]
     public enum OlViewType
     {
         olTableView = 0,
@@ -241,7 +213,6 @@ namespace Microsoft.Office.Interop.Outlook
         olPeopleView = 7,
     }
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlWindowState")]
     public enum OlWindowState
     {
         olMaximized = 0,
@@ -252,9 +223,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// Only Count is declared; items are read by enumerating.
     /// </summary>
-    [ComImport]
     [Guid("00063087-0000-0000-C000-000000000046")]
-    [TypeIdentifier]
     [System.Reflection.DefaultMember("Item")]
     public interface Selection : System.Collections.IEnumerable
     {
@@ -265,9 +234,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    [ComImport]
     [Guid("0006303D-0000-0000-C000-000000000046")]
-    [TypeIdentifier]
     public interface UserProperties : System.Collections.IEnumerable
     {
         UserProperty this[[In] [MarshalAs(UnmanagedType.Struct)] object Index]
@@ -299,9 +266,7 @@ namespace Microsoft.Office.Core {
     /// <summary>
     /// Ribbon callbacks receive this; Id identifies which declared control fired.
     /// </summary>
-    [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("000C0395-0000-0000-C000-000000000046")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface IRibbonControl {
         
         /// <summary>

@@ -1,3 +1,4 @@
+// Stand-in for the Office interop assemblies (not the real Office): the types the add-ins call, with their shapes.
 namespace Microsoft.Office.Interop.PowerPoint {
     using System.Reflection;
     using System.Runtime.InteropServices;
@@ -6,9 +7,7 @@ namespace Microsoft.Office.Interop.PowerPoint {
     /// <summary>
     /// Represents an open PowerPoint document window.
     /// </summary>
-    [ComImport()]
     [Guid("91493457-5A91-11CF-8700-00AA0060263B")]
-    [TypeIdentifier()]
     [DefaultMember("Caption")]
     public interface DocumentWindow {
         
@@ -45,9 +44,7 @@ namespace Microsoft.Office.Interop.PowerPoint {
     /// <summary>
     /// Represents a pane within a PowerPoint document window.
     /// </summary>
-    [ComImport()]
     [Guid("914934CC-5A91-11CF-8700-00AA0060263B")]
-    [TypeIdentifier()]
     public interface Pane {
         
         /// <summary>
@@ -62,21 +59,15 @@ namespace Microsoft.Office.Interop.PowerPoint {
     /// <summary>
     /// Occurs when a PowerPoint document is saved.
     /// </summary>
-    [TypeIdentifier("91493440-5a91-11cf-8700-00aa0060263b", "Microsoft.Office.Interop.PowerPoint.EApplica" +
-        "tion_PresentationSaveEventHandler")]
     public delegate void EApplication_PresentationSaveEventHandler([In, MarshalAs(UnmanagedType.Interface)] Presentation Pres);
     
     /// <summary>
     /// Occurs when a PowerPoint document is opened.
     /// </summary>
-    [TypeIdentifier("91493440-5a91-11cf-8700-00aa0060263b", "Microsoft.Office.Interop.PowerPoint.EApplica" +
-        "tion_PresentationOpenEventHandler")]
     public delegate void EApplication_PresentationOpenEventHandler([In, MarshalAs(UnmanagedType.Interface)] Presentation Pres);
     
     /// <summary>
     /// Occurs when a window is activated.
     /// </summary>
-    [TypeIdentifier("91493440-5a91-11cf-8700-00aa0060263b", "Microsoft.Office.Interop.PowerPoint.EApplica" +
-        "tion_WindowActivateEventHandler")]
     public delegate void EApplication_WindowActivateEventHandler([In, MarshalAs(UnmanagedType.Interface)] Presentation Pres, [In, MarshalAs(UnmanagedType.Interface)] DocumentWindow Wn);
 }
