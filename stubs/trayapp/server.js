@@ -48,6 +48,10 @@
 //   POST /stub/flags?id=D&canViewMetadata=0|1   sets the flag fileEntry reports.
 //   POST /stub/notify?type=trayApp.session.end  emits `notification` {type} on /notification.
 //   GET  /stub/store   {userId, folders, documents:[{id, name, parentId, size, canViewMetadata}]}
+//   POST /stub/session?check=401,404,...&login=401   statuses the next session checks
+//     (checkUpdateSession) / logins answer, one each, then 200 again; replaces both
+//     queues, so a bare POST /stub/session resets them. Answer: the statuses that were
+//     still queued {check, login} (shows how many requests the code made).
 'use strict';
 const http = require('http');
 const fs = require('fs');
@@ -234,6 +238,9 @@ function okToSave(d, transactionId) {
   return broadcast('OKToSave', { transactionId, tempPath: os.tmpdir(), latestPath: cacheCopy(d) });
 }
 
+// Statuses the next session checks / logins answer (POST /stub/session), then 200.
+const sessionQueue = { check: [], login: [] };
+
 const config = {
   serverUrl: base, signinUrl: SIGNIN, openFileUrl: LANDING, saveFileUrl: LANDING, outlookLandingPageUrl: LANDING,
 };
@@ -245,8 +252,15 @@ async function route(req, res, url) {
 
   // config and session
   if ((m = p.match(/^\/api\/v1\/config\/(\w+)$/)) && config[m[1]]) return text(res, config[m[1]]);
-  if (p === '/api/v1/sessionService/checkUpdateSession') return send(res, 200, { valid: true, userId: store.userId });
-  if (p === '/api/v1/sessionService/login') { await readBody(req); return send(res, 200, { loggedIn: true, userId: store.userId }); }
+  if (p === '/api/v1/sessionService/checkUpdateSession') {
+    const s = sessionQueue.check.shift() || 200;
+    return send(res, s, s < 300 ? { valid: true, userId: store.userId } : { message: `stand-in session check: ${s}` });
+  }
+  if (p === '/api/v1/sessionService/login') {
+    await readBody(req);
+    const s = sessionQueue.login.shift() || 200;
+    return send(res, s, s < 300 ? { loggedIn: true, userId: store.userId } : { message: `stand-in login: ${s}` });
+  }
   if (p === '/api/v1/sessionService/session') {
     return send(res, 200, { token: `Bearer stand-in-${store.userId}`, clientId: 'stand-in', user: JSON.stringify({ id: store.userId, name: 'Stand-in User' }) });
   }
@@ -295,6 +309,11 @@ async function route(req, res, url) {
   // page-choice requests (documented at the top)
   if (p === '/stub/store') {
     return send(res, 200, { userId: store.userId, folders: store.folders, documents: store.documents.map(docInfo) });
+  }
+  if (p === '/stub/session') {
+    const left = Object.assign({}, sessionQueue);
+    for (const k of ['check', 'login']) sessionQueue[k] = (q.get(k) || '').split(',').filter(Boolean).map(Number);
+    return send(res, 200, left);
   }
   if (p === '/stub/open') {
     const d = needDoc(q.get('id'));

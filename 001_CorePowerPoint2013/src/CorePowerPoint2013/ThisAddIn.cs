@@ -7,6 +7,7 @@ using Microsoft.Office.Interop.PowerPoint;
 using System.IO;
 using System.Threading.Tasks;
 using CoreShared2013;
+using TorbeTix = CoreShared2013.TorbeTix;
 
 namespace CorePowerPoint2013
 {
@@ -34,6 +35,55 @@ namespace CorePowerPoint2013
                 VerbManager.Ribbon.Invalidate();
             return true;
             
+        }
+
+        private void ThisAddIn_Startup(object sender, EventArgs e)
+        {
+            Config.Initialize(this.Application, "PowerPoint");
+            this.Application.PresentationOpen += PowerPoint_event_PresentationOpen;
+            this.Application.PresentationSave += PowerPoint_event_PresentationSave;
+            this.Application.WindowActivate += PowerPoint_event_WindowActivate;
+
+            AddLabelHandler("CorePowerPointGroup", StringID.Core);
+            AddLabelHandler("CorePowerPointInfoGroup", StringID.Core);
+            AddLabelHandler("OpenGroupBS", StringID.Core);
+            AddLabelHandler("SaveGroupBS", StringID.Core);
+            AddHandler(new[] { "CoreTabBS" }, StringID.Core, ImageID.Core, StringID.Core, null, StringID.Core);
+            AddHandler(new[] { "SaveToCore", "SaveToCoreBS" }, StringID.Label_SaveToCore, ImageID.Save, StringID.ScreenTip_SaveToCore, SaveDocumentToCore);
+            AddHandler(new[] { "OpenFromCore", "OpenFromCoreBS" }, StringID.Label_OpenFromCore, ImageID.Open, StringID.ScreenTip_OpenFromCore, OpenDocumentFromCore);
+            AddHandler(new[] { "InsertPictureFromCore", "InsertPictureFromCoreBS" }, StringID.Label_InsertPictureFromCore, ImageID.Picture, StringID.Label_InsertPictureFromCore, InsertPictureFromCore);
+            AddHandler(new[] { "CoreTags", "CoreTagsBS" }, StringID.Label_Tags, ImageID.Tags, StringID.ScreenTip_Tags, EditTags);
+            AddHandler(new[] { "CoreCollaborators", "CoreCollaboratorsBS" }, StringID.Label_Collaborators, ImageID.Collaborators, StringID.ScreenTip_Collaborators, EditCollaborators);
+            AddHandler(new[] { "CoreComments", "CoreCommentsBS" }, StringID.Label_Comments, ImageID.Comments, StringID.ScreenTip_Comments, EditComments);
+            AddHandler(new[] { "CoreMetaData", "CoreMetaDataBS" }, StringID.Label_MetaData, ImageID.MetaData, StringID.ScreenTip_MetaData, EditMetaData);
+            AddHelperTextHandler("CoreTagsGroupBS", StringID.Label_Tags, StringID.HelperText_Tags);
+            AddHelperTextHandler("CoreCollabGroupBS", StringID.Label_Collaborators, StringID.HelperText_Collaborators);
+            AddHelperTextHandler("CoreCommentsGroupBS", StringID.Label_Comments, StringID.HelperText_Comments);
+            AddHelperTextHandler("CoreMetaDataGroupBS", StringID.Label_MetaData, StringID.HelperText_MetaData);
+
+            CheckRibbonFlagsAsync(null);
+        }
+
+        private void AddLabelHandler(string id, StringID labelID)
+        {
+            CommandHandlers.AddHandler(id, new CommandCallbackHandlerBase(new CommandCallbackConfigParameters() { commandIDs = { id }, labelID = labelID }));
+        }
+
+        private void AddHelperTextHandler(string id, StringID labelID, StringID helperTextID)
+        {
+            CommandHandlers.AddHandler(id, new CommandCallbackHandlerPPTBase(new CommandCallbackConfigParameters() { commandIDs = { id }, labelID = labelID, helperTextID = helperTextID }));
+        }
+
+        private void AddHandler(string[] ids, StringID labelID, ImageID imageID, StringID screenTipID, AsyncFunc<bool> asyncFunc, StringID titleID = StringID.UNDEFINED)
+        {
+            var config = new CommandCallbackConfigParameters() { labelID = labelID, imageID = imageID, screenTipID = screenTipID, titleID = titleID, asyncFunc = asyncFunc };
+            config.commandIDs.AddRange(ids);
+            CommandHandlers.AddHandler(ids[0], new CommandCallbackHandlerPPTBase(config));
+        }
+
+        public IRibbonCommandCallbackBase GetCommandHandler(IRibbonControl control)
+        {
+            return _commandHandlers.GetCommandHandler(control);
         }
 
         private void ThisAddIn_Shutdown(object sender, EventArgs e)
@@ -205,7 +255,7 @@ namespace CorePowerPoint2013
 
         protected override Microsoft.Office.Core.IRibbonExtensibility CreateRibbonExtensibilityObject()
         {
-            CommandHandlers.AddHandler("Core", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters() { commandIDs = { "Core" }, labelID = StringID.account }));
+            CommandHandlers.AddHandler("Core", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters() { commandIDs = { "Core" }, labelID = StringID.Core }));
             if (_verbManager == null)
                 _verbManager = new VerbManager(this);
             return _verbManager;

@@ -47,7 +47,8 @@ namespace CoreShared2013.BrowserUI
             this.webBrowserCtrl.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser1_DocumentCompleted);
             this.FormClosed += new FormClosedEventHandler(BrowserWindow_FormClosed);
             _pageURI = uri;
-            this.webBrowserCtrl.Url = uri;
+            // A null Uri means a blank page, as the control on Windows takes it.
+            this.webBrowserCtrl.Url = uri ?? new Uri("about:blank");
             this.Icon = CoreShared2013.Properties.Resources.app;
         }
 
@@ -58,8 +59,9 @@ namespace CoreShared2013.BrowserUI
         {
             this.Cleanup();
             // Disposes the form once it is closed, after Cleanup has run, so the window cannot be
-            // shown again.
-            this.Dispose();
+            // shown again; on its own thread, as a close set off by a socket event runs on the
+            // socket's thread.
+            this.BeginInvoke(new Action(this.Dispose));
         }
 
         /// <summary>

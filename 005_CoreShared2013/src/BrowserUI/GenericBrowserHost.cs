@@ -38,11 +38,11 @@ namespace CoreShared2013.BrowserUI
 
         /// <summary>
         /// Disposes the form on close so the browser control is released right after the window
-        /// goes.
+        /// goes; on its own thread, as a close set off by a socket event runs on the socket's thread.
         /// </summary>
         private void GenericBrowserHost_FormClosed(object sender, FormClosedEventArgs e)
         {
-            Dispose();
+            BeginInvoke(new Action(Dispose));
         }
 
         public WebBrowser Browser

@@ -123,11 +123,16 @@ namespace CoreShared2013.BrowserUI
         /// _tcs is cleared after the first result so a repeated callback cannot call SetResult
         /// twice.
         /// </summary>
-        void SaveFileCallBack(object saveOption)
+        async void SaveFileCallBack(object saveOption)
         {
             if (_tcs != null)
                 _tcs.SetResult(saveOption);
             _tcs = null;
+
+            // The document is saved (in place, or into the temp folder when it is new) and handed
+            // to the companion with the page's save option; the companion then answers OKToSave.
+            _appInt.SaveFile(Path.GetTempPath());
+            await Core.Instance().UploadFile(_appInt.GetFilePath(), saveOption);
         }
 
 

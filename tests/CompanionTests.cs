@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using CoreShared2013;
+using CoreShared2013.BrowserUI;
+using CoreShared2013.TorbeTix;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Program.Tests
+{
+    // Runs the shared library against the companion stand-in (stubs/trayapp), which must be running.
+    public class CompanionTests
+    {
+        const string Companion = "http://localhost:51617";
+
+        static async Task<T> Within<T>(Task<T> task, int seconds = 30)
+        {
+            if (await Task.WhenAny(task, Task.Delay(TimeSpan.FromSeconds(seconds))) != task)
+                throw new TimeoutException("no answer within " + seconds + " s");
+            return await task;
+        }
+
+        static async Task<JObject> Post(string pathAndQuery)
+        {
+            using (var web = new WebClient())
+                return JObject.Parse(await Within(web.UploadStringTaskAsync(Companion + pathAndQuery, "")));
+        }
+
+        static async Task<JToken[]> Documents(params string[] names)
+        {
+            JObject store;
+            using (var web = new WebClient())
+                store = JObject.Parse(await Within(web.DownloadStringTaskAsync(Companion + "/stub/store")));
+            return names.Select(n => store["documents"].First(d => (string)d["name"] == n)).ToArray();
+        }
+
+        // The page's selection as the verbs hand it over: a JSON array of JSON strings.
+        static string DocInfoList(IEnumerable<JToken> docs)
+        {
+            return JsonConvert.SerializeObject(docs.Select(d => JsonConvert.SerializeObject(
+                new { id = (string)d["id"], name = (string)d["name"], isEmail = false, isFolder = false })));
+        }
+
+        // Queues the statuses the next session checks / logins answer; gives back what was still queued.
+        static async Task<JObject> SessionAnswers(string check = "", string login = "")
+        {
+            return await Post("/stub/session?check=" + check + "&login=" + login);
+        }
+
+        static async Task<SessionService> Session()
+        {
+            Assert.True(await Within(Core.Instance().Init(false)));
+            return Core.Instance().SessionService;
+        }
+
+        [Fact]
+        public async Task ConnectToCORE_SucceedsAgainstTheCompanion()
+        {
+            Assert.True(await Within(Core.ConnectToCORE(false)));
+            Assert.True(Core.Instance().CoreInitialized);
+        }
+
+        [Fact]
+        public async Task ConnectToCORE_FailsWhenTheSessionIsInvalidAndTheLoginRefused()
+        {
+            try
+            {
+                await SessionAnswers(check: "401", login: "401");
+                Assert.False(await Within(Core.ConnectToCORE(false)));
+
+                // an invalid session alone falls back to the login, which is accepted
+                await SessionAnswers(check: "401");
+                Assert.True(await Within(Core.ConnectToCORE(false)));
+                Assert.Equal("[]", (await SessionAnswers())["check"].ToString(Formatting.None));
+            }
+            finally
+            {
+                await SessionAnswers();
+            }
+        }
+
+        [Fact]
+        public async Task CheckUpdateSession_RetriesOnlyA404AndAtMostFiveTimes()
+        {
+            var session = await Session();
+            try
+            {
+                await SessionAnswers(check: "404,404");
+                Assert.True(await Within(session.CheckUpdateSessionAsync()));
+
+                await SessionAnswers(check: "404,404,404,404,404,200");
+                Assert.False(await Within(session.CheckUpdateSessionAsync()));
+                Assert.Equal("[200]", (await SessionAnswers())["check"].ToString(Formatting.None));
+
+                await SessionAnswers(check: "500,200");
+                Assert.False(await Within(session.CheckUpdateSessionAsync()));
+                Assert.Equal("[200]", (await SessionAnswers())["check"].ToString(Formatting.None));
+
+                // the login follows the same rule
+                await SessionAnswers(login: "404,403,200");
+                Assert.False(await Within(session.LoginRemoteUI()));
+                Assert.Equal("[200]", (await SessionAnswers())["login"].ToString(Formatting.None));
+            }
+            finally
+            {
+                await SessionAnswers();
+            }
+        }
+
+        [Fact]
+        public async Task Config_TakesThePageUrlsFromTheCompanion()
+        {
+            await Session();
+            var config = Core.Instance().Config;
+
+            Assert.Equal(Companion, config.ServerUrl);
+            Assert.Equal(Companion + "/portal/", config.LandingPageUrl);
+            Assert.Equal(Companion + "/portal/?outlookPlugin=true", config.OutlookLandingPageUrl);
+            Assert.Equal(Companion + "/signin/", config.LoginURI);
+            Assert.Equal(Companion + "/portal/", config.OpenFileUrl);
+            Assert.Equal(Companion + "/portal/", config.SaveFileUrl);
+        }
+
+        [Fact]
+        public async Task DownloadFilesAsync_GivesLocalCopiesOfTheDocuments()
+        {
+            await Session();
+            var docs = await Documents("deck.pptx", "report.docx");
+
+            // Emit blocks its thread until the socket connects, so the call runs on a pool thread
+            var paths = await Within(Task.Run(() => Core.Instance().DownloadFilesAsync(DocInfoList(docs))));
+
+            Assert.Equal(new[] { "deck.pptx", "report.docx" }, paths.Select(Path.GetFileName));
+            for (int i = 0; i < docs.Length; i++)
+            {
+                using (var web = new WebClient())
+                    Assert.Equal(web.DownloadData(Companion + "/api/v1/documents/" + docs[i]["id"] + "/contents"), File.ReadAllBytes(paths[i]));
+            }
+        }
+
+        [Fact]
+        public async Task GetLinkURLsAsync_MapsEachShareLinkToItsDocumentName()
+        {
+            await Session();
+            var docs = await Documents("budget.xlsx", "picture.png");
+
+            var links = await Within(Task.Run(() => Core.Instance().GetLinkURLsAsync(DocInfoList(docs))));
+
+            Assert.Equal(new Dictionary<string, string>
+            {
+                { Companion + "/share/view/" + docs[0]["id"], "budget.xlsx" },
+                { Companion + "/share/view/" + docs[1]["id"], "picture.png" },
+            }, links);
+        }
+
+        [Fact]
+        public async Task OpenFile_ReturnsTheDocumentChosenInThePage()
+        {
+            await Session();
+            var doc = (await Documents("deck.pptx"))[0];
+            var hostReady = new TaskCompletionSource<Form>();
+            var opened = new TaskCompletionSource<OpenFileInfo>();
+            var ui = new Thread(() =>
+            {
+                var form = new Form { ShowInTaskbar = false };
+                var handle = form.Handle;
+                hostReady.SetResult(form);
+                Application.Run();
+                form.Dispose();
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            var host = await Within(hostReady.Task);
+            try
+            {
+                host.BeginInvoke(new Action(async () =>
+                {
+                    try { opened.SetResult(await Core.Instance().OpenFile(host)); }
+                    catch (Exception e) { opened.SetException(e); }
+                }));
+                var deadline = DateTime.Now.AddSeconds(30);
+                Func<bool> pageShown = () => Application.OpenForms.OfType<DownloadPage>().Any(f => f.Visible);
+                while (!await Within(Task.Run(() => (bool)host.Invoke(pageShown)), 10))
+                {
+                    Assert.False(opened.Task.IsCompleted, "OpenFile returned without showing its page (the error is in plugin.log)");
+                    Assert.True(DateTime.Now < deadline, "the open page was not shown");
+                    await Task.Delay(100);
+                }
+                // the page's choice, repeated until the dialog's socket has joined and the dialog ended
+                while (!opened.Task.IsCompleted)
+                {
+                    Assert.True(DateTime.Now < deadline, "OpenFile did not return after the page's choice");
+                    await Post("/stub/open?id=" + doc["id"]);
+                    await Task.WhenAny(opened.Task, Task.Delay(1000));
+                }
+
+                var info = await opened.Task;
+
+                var home = Environment.GetEnvironmentVariable("HOME");
+                Assert.Equal(home + "/.otcoresettings\\1001\\" + doc["id"] + "\\deck.pptx", info.FilePath);
+                Assert.True(File.Exists(info.FilePath));
+            }
+            finally
+            {
+                host.BeginInvoke(new Action(Application.ExitThread));
+                ui.Join(TimeSpan.FromSeconds(10));
+            }
+        }
+    }
+}
