@@ -1,32 +1,58 @@
 // The start: does the Office host's part (stand-in application, VSTO loader, ribbon) for one
 // add-in and reads the user's commands on standard input, printing what the host would show.
 using System;
-using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using OfficeStandIn;
 
 namespace OfficeHost
 {
+    /// <summary>
+    /// One host program: its stand-in application, the add-in it loads, and its own commands.
+    /// </summary>
+    interface IHost
+    {
+        Type AddInType { get; }
+        object Application { get; }
+        string[] RibbonIds { get; }
+
+        /// <summary>
+        /// The Context Office hands to a clicked control's callback (a window, for Outlook).
+        /// </summary>
+        object Context(string controlId);
+
+        /// <summary>
+        /// Runs one of the host's own commands on the UI thread; null when it has no such command.
+        /// </summary>
+        string Command(string command, string argument);
+
+        string State();
+    }
+
     static class Program
     {
-        static UiThread _ui;
-        static Ribbon _ribbon;
+        static IHost CreateHost(string name)
+        {
+            switch (name)
+            {
+                case "PowerPoint": return new PowerPointHost();
+            }
+            return null;
+        }
 
         [STAThread]
         static int Main(string[] args)
         {
-            string host = args.Length > 0 ? args[0] : "";
-            _ui = new UiThread();
-            var powerPoint = host == "PowerPoint" ? new PowerPointApplication() : null;
-            if (powerPoint == null)
+            var ui = new UiThread();
+            var host = args.Length > 0 ? ui.Invoke(() => CreateHost(args[0])) : null;
+            if (host == null)
             {
-                Console.Error.WriteLine("usage: OfficeHost PowerPoint");
+                Console.Error.WriteLine("usage: OfficeHost <PowerPoint>");
                 return 2;
             }
-            var loader = _ui.Invoke(() => new AddInLoader(typeof(CorePowerPoint2013.ThisAddIn), powerPoint));
-            _ribbon = _ui.Invoke(() => loader.GetRibbon("Microsoft.PowerPoint.Presentation"));
-            Console.WriteLine(host + " started with " + loader.AddIn.GetType().FullName);
+            var loader = ui.Invoke(() => new AddInLoader(host.AddInType, host.Application));
+            var ribbons = ui.Invoke(() => Array.ConvertAll(host.RibbonIds, loader.GetRibbon));
+            Console.WriteLine(args[0] + " started with " + loader.AddIn.GetType().FullName);
 
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -38,35 +64,30 @@ namespace OfficeHost
                     switch (words[0])
                     {
                         case "ribbon":
-                            Console.Write(_ui.Invoke(() => ShowRibbon(_ribbon)));
+                            foreach (var ribbon in ribbons)
+                                Console.Write(ui.Invoke(() => ShowRibbon(ribbon)));
                             break;
                         case "click":
-                            _ui.Post(() => _ribbon.Click(argument));
-                            Console.WriteLine("clicked " + argument);
-                            break;
-                        case "open":
-                            _ui.Invoke(() => powerPoint.Presentations.Open(argument));
-                            Console.WriteLine("opened " + argument);
-                            break;
-                        case "new":
-                            _ui.Invoke(() => powerPoint.Presentations.Add());
-                            Console.WriteLine("new presentation");
-                            break;
-                        case "view":
-                            _ui.Invoke(() => powerPoint.Active.ViewType = argument == "master" ? Microsoft.Office.Interop.PowerPoint.PpViewType.ppViewSlideMaster : Microsoft.Office.Interop.PowerPoint.PpViewType.ppViewNormal);
-                            Console.WriteLine("view " + argument);
+                            var clicked = Array.Find(ribbons, r => r.Find(argument) != null);
+                            if (clicked == null)
+                                Console.WriteLine("no control " + argument);
+                            else
+                            {
+                                ui.Post(() => clicked.Click(argument, host.Context(argument)));
+                                Console.WriteLine("clicked " + argument);
+                            }
                             break;
                         case "state":
-                            Console.Write(_ui.Invoke(() => ShowState(powerPoint)));
+                            Console.Write(ui.Invoke(() => host.State()));
                             break;
                         case "quit":
-                            _ui.Invoke(() => loader.Shutdown());
-                            _ui.Dispose();
+                            ui.Invoke(() => loader.Shutdown());
+                            ui.Dispose();
                             return 0;
                         case "":
                             break;
                         default:
-                            Console.WriteLine("unknown command: " + words[0]);
+                            Console.WriteLine(ui.Invoke(() => host.Command(words[0], argument)) ?? "unknown command: " + words[0]);
                             break;
                     }
                 }
@@ -75,13 +96,13 @@ namespace OfficeHost
                     HostLog.Error(words[0], e);
                 }
             }
-            _ui.Invoke(() => loader.Shutdown());
+            ui.Invoke(() => loader.Shutdown());
             return 0;
         }
 
         static string ShowRibbon(Ribbon ribbon)
         {
-            var text = new StringBuilder();
+            var text = new StringBuilder("[" + ribbon.RibbonId + "]" + Environment.NewLine);
             foreach (XElement control in ribbon.Controls)
             {
                 string id = (string)control.Attribute("id") ?? (string)control.Attribute("idMso");
@@ -100,20 +121,6 @@ namespace OfficeHost
                     text.Append(" pressed=" + ribbon.Get(id, "pressed"));
                 text.AppendLine();
             }
-            return text.ToString();
-        }
-
-        static string ShowState(PowerPointApplication application)
-        {
-            var text = new StringBuilder();
-            foreach (var presentation in application.All)
-            {
-                text.AppendLine((presentation == application.Active ? "* " : "  ") + presentation.FullName);
-                foreach (var picture in presentation.Pictures)
-                    text.AppendLine("    picture " + picture);
-            }
-            if (application.All.Count == 0)
-                text.AppendLine("no presentation open");
             return text.ToString();
         }
     }
