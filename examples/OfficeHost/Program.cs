@@ -2,7 +2,9 @@
 // add-in and reads the user's commands on standard input, printing what the host would show.
 using System;
 using System.Text;
+using System.Windows.Forms;
 using System.Xml.Linq;
+using CoreShared2013.BrowserUI;
 using OfficeStandIn;
 
 namespace OfficeHost
@@ -80,6 +82,9 @@ namespace OfficeHost
                         case "state":
                             Console.Write(ui.Invoke(() => host.State()));
                             break;
+                        case "page":
+                            Console.WriteLine(ui.Invoke(() => Page(argument)));
+                            break;
                         case "quit":
                             ui.Invoke(() => loader.Shutdown());
                             ui.Dispose();
@@ -98,6 +103,28 @@ namespace OfficeHost
             }
             ui.Invoke(() => loader.Shutdown());
             return 0;
+        }
+
+        /// <summary>
+        /// The page's part, which Mono's WebBrowser cannot run: calls window.external.&lt;method&gt;
+        /// of the open dialog with the text argument, as the page's script would.
+        /// </summary>
+        static string Page(string argument)
+        {
+            var words = argument.Split(new[] { ' ' }, 2);
+            object external = null;
+            foreach (Form form in System.Windows.Forms.Application.OpenForms)
+            {
+                if (form is BrowserWindow)
+                    external = ((BrowserWindow)form).GetPageBridge<PageBridge>().ObjectForScripting;
+                else if (form is GenericBrowserHost)
+                    external = ((GenericBrowserHost)form).Browser.ObjectForScripting;
+            }
+            if (external == null)
+                return "no page open";
+            var method = external.GetType().GetMethod(words[0]);
+            var result = method.Invoke(external, method.GetParameters().Length == 0 ? null : new object[] { words.Length > 1 ? words[1] : "" });
+            return "page " + words[0] + (result != null ? " returned " + result : "");
         }
 
         static string ShowRibbon(Ribbon ribbon)

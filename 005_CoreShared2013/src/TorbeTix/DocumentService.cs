@@ -449,10 +449,11 @@ namespace CoreShared2013.TorbeTix
                 httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; WOW64; Trident/6.0)");
                 // Iterating a NameValueCollection yields its keys; a key added twice returns its
-                // values joined by commas.
+                // values joined by commas. A header without a value (no session token) is sent
+                // empty rather than refused.
                 foreach (var key in headerData)
                 {
-                    httpClient.DefaultRequestHeaders.Add((string)key, headerData[(string)key]);
+                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation((string)key, headerData[(string)key]);
                 }
 
                 //
