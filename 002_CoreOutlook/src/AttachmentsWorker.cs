@@ -2,6 +2,7 @@ namespace CoreOutlook
 {
     using CoreOutlook.Properties;
     using CoreShared2013;
+    using TorbeTix = CoreShared2013.TorbeTix;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;
@@ -334,7 +335,7 @@ namespace CoreOutlook
                     bool upload = false;
                     if (coreCloudAttPolicy == ITAttachmentPolicy.PROMPT)
                     {
-                        string message = SharedResources.GetString(StringID.LinkAttachmentsOnCoreMessage);
+                        string message = SharedResources.GetString(StringID.PromptForUploadAndLink);
                         DialogResult result = MessageBox.Show(message, "", MessageBoxButtons.YesNoCancel);
                         if (result == DialogResult.Yes)
                         {

@@ -1,13 +1,10 @@
 using System;
-using Microsoft.Office.Cmn.Wpf.Controls.Controls.ModalForm;
-using CoreShared2013.AddinExpress.Cmn.ActiveView.Settings;
 using Microsoft.Office.Core;
 using CoreShared2013;
 using Microsoft.Office.Interop.Outlook;
 using Exception = System.Exception;
 using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
 using System.Security.Cryptography.X509Certificates;
-using CoreShared2013.AddinExpress.Controls.WinForms;
 using CoreShared2013.TorbeTix;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;

@@ -1,7 +1,5 @@
 using System;
 using CoreShared2013;
-using CoreShared2013.AddinExpress.Cmn.ActiveView.Settings;
-using Microsoft.Office.Cmn.Wpf.Controls.Controls.ModalForm;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
@@ -13,6 +11,8 @@ namespace CoreOutlook
     {
         public ContextMenuAttachmentsHandler() : base(new CommandCallbackConfigParameters())
         {
+            foreach (string id in _defaultAttachmentIds)
+                AddCommandID(id);
         }
 
         string[] _defaultAttachmentIds = { "OpenAttach", "PrintAttach", "SaveAttachAs", "CutAttach", "CopyAttach", "RemoveAttach" };

@@ -1,10 +1,7 @@
 using System;
 using System.Windows.Forms;
 using CoreShared2013;
-using CoreShared2013.AddinExpress.Cmn.ActiveView.Settings;
-using CoreShared2013.AddinExpress.Controls.WinForms;
 using Microsoft.Office.Core;
-using Microsoft.Office.Cmn.Wpf.Controls.Controls.ModalForm;
 using Microsoft.Office.Interop.Outlook;
 using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
 using Exception = System.Exception;

@@ -1,9 +1,6 @@
 using System;
 using CoreShared2013;
-using CoreShared2013.AddinExpress.Cmn.ActiveView.Settings;
-using CoreShared2013.AddinExpress.Controls.WinForms;
 using Microsoft.Office.Core;
-using Microsoft.Office.Cmn.Wpf.Controls.Controls.ModalForm;
 using Microsoft.Office.Interop.Outlook;
 using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
 using System.Security.Cryptography.X509Certificates;

@@ -28,6 +28,14 @@ namespace CoreOutlook
         private DropTargetHandlerForSubject _DropTargetHandlerSubject;
         private DropTargetHandlerForEnabled _DropTargetHandlerAttached;
 
+        public InlineResponseDropFromCoreHelper(OutlookExplorer explorer, IntPtr explorerWindow)
+        {
+            _Explorer = explorer;
+            _ExplorerWindow = explorerWindow;
+            _Explorer.InlineResponse += Explorer_InlineResponse_Event;
+            _Explorer.InlineResponseClose += Explorer_InlineResponseClose_Event;
+        }
+
         private void RegisterDropHandlerForInlineResponse()
         {
             // A null content handler means nothing is registered, so a repeated inline response

@@ -99,6 +99,7 @@ namespace CoreOutlook
                 // Late-bound lookup by name; an unknown member or a COM failure throws to the
                 // caller, and the result is null or a COM object as the item returns it.
                 return _OutlookObject.GetType().InvokeMember(propertyName,
+                System.Reflection.BindingFlags.Instance |
                 System.Reflection.BindingFlags.Public |
                 System.Reflection.BindingFlags.GetField |
                 System.Reflection.BindingFlags.GetProperty,

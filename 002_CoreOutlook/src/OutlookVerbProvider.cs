@@ -1,4 +1,5 @@
 using CoreShared2013;
+using TorbeTix = CoreShared2013.TorbeTix;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -34,11 +35,11 @@ namespace CoreOutlook
             _AttachToNewEmail = new Verb()
             {
                 ID = "Attach_To_New_Email",
-                DisplayName = SharedResources.GetString(StringID.VERB_ATTACH_TO_NEW_EMAIL),
+                DisplayName = SharedResources.GetString(StringID.Verb_Attach_To_New_Email),
                 DocTypes = new DocType[]
                             {
-                                DocType.EMAIL,
-                                DocType.FILE
+                                DocType.OUTLOOK_MAIL,
+                                DocType.OTHER_DOC
                             },
                 AllowMultiple = true
             };
@@ -46,11 +47,11 @@ namespace CoreOutlook
             _LinkInNewEmail = new Verb()
             {
                 ID = "Link_In_New_Email",
-                DisplayName = SharedResources.GetString(StringID.VERB_LINK_IN_NEW_EMAIL),
+                DisplayName = SharedResources.GetString(StringID.Verb_Link_In_New_EMail),
                 DocTypes = new DocType[]
                             {
-                                DocType.EMAIL,
-                                DocType.FILE
+                                DocType.OUTLOOK_MAIL,
+                                DocType.OTHER_DOC
                             },
                 AllowMultiple = true
             };
@@ -58,10 +59,10 @@ namespace CoreOutlook
             _ReplyThisEmail = new Verb()
             {
                 ID = "Reply_To_This_Email",
-                DisplayName = SharedResources.GetString(StringID.VERB_REPLY_TO_THIS_EMAIL),
+                DisplayName = SharedResources.GetString(StringID.Verb_Reply_To_This_Email),
                 DocTypes = new DocType[]
                             {
-                                DocType.EMAIL
+                                DocType.OUTLOOK_MAIL
                             },
                 AllowMultiple = false
             };
@@ -69,10 +70,10 @@ namespace CoreOutlook
             _ForwardThisEmail = new Verb()
             {
                 ID = "Forward_This_Email",
-                DisplayName = SharedResources.GetString(StringID.VERB_FORWARD_THIS_EMAIL),
+                DisplayName = SharedResources.GetString(StringID.Verb_Forward_This_Email),
                 DocTypes = new DocType[]
                             {
-                                DocType.EMAIL
+                                DocType.OUTLOOK_MAIL
                             },
                 AllowMultiple = false
             };
@@ -83,7 +84,7 @@ namespace CoreOutlook
                 DisplayName = "", //in safe mode open email still needs outlook API
                 DocTypes = new DocType[]
                             {
-                                DocType.EMAIL
+                                DocType.OUTLOOK_MAIL
                             },
                 AllowMultiple = false
             };
@@ -91,11 +92,11 @@ namespace CoreOutlook
             _Tags = new Verb()
             {
                 ID = "Tags",
-                DisplayName = SharedResources.GetString(StringID.VERB_TAGS),
+                DisplayName = SharedResources.GetString(StringID.Verb_Tags),
                 DocTypes = new DocType[]
                 {
-                    DocType.EMAIL,
-                    DocType.FILE,
+                    DocType.OUTLOOK_MAIL,
+                    DocType.OTHER_DOC,
                     DocType.FOLDER
                 },
                 AllowMultiple = false
@@ -104,11 +105,11 @@ namespace CoreOutlook
             _Share = new Verb()
             {
                 ID = "Share",
-                DisplayName = SharedResources.GetString(StringID.VERB_SHARE),
+                DisplayName = SharedResources.GetString(StringID.Verb_Share),
                 DocTypes = new DocType[]
                 {
-                    DocType.EMAIL,
-                    DocType.FILE,
+                    DocType.OUTLOOK_MAIL,
+                    DocType.OTHER_DOC,
                     DocType.FOLDER
                 },
                 AllowMultiple = false
@@ -117,11 +118,11 @@ namespace CoreOutlook
             _Comments = new Verb()
             {
                 ID = "Comments",
-                DisplayName = SharedResources.GetString(StringID.VERB_COMMENTS),
+                DisplayName = SharedResources.GetString(StringID.Verb_Comments),
                 DocTypes = new DocType[]
                 {
-                    DocType.EMAIL,
-                    DocType.FILE,
+                    DocType.OUTLOOK_MAIL,
+                    DocType.OTHER_DOC,
                     DocType.FOLDER
                 },
                 AllowMultiple = false
@@ -130,11 +131,11 @@ namespace CoreOutlook
             _MoveOrCopy = new Verb()
             {
                 ID = "MoveOrCopy",
-                DisplayName = SharedResources.GetString(StringID.VERB_MOVE_COPY),
+                DisplayName = SharedResources.GetString(StringID.Verb_MoveCopy),
                 DocTypes = new DocType[]
                 {
-                    DocType.EMAIL,
-                    DocType.FILE,
+                    DocType.OUTLOOK_MAIL,
+                    DocType.OTHER_DOC,
                     DocType.FOLDER
                 },
                 AllowMultiple = true,
@@ -148,11 +149,11 @@ namespace CoreOutlook
             _MetaData = new Verb()
             {
                 ID = "Metadata",
-                DisplayName = SharedResources.GetString(StringID.VERB_METADATA),
+                DisplayName = SharedResources.GetString(StringID.Verb_Metadata),
                 DocTypes = new DocType[]
                 {
-                    DocType.EMAIL,
-                    DocType.FILE,
+                    DocType.OUTLOOK_MAIL,
+                    DocType.OTHER_DOC,
                     DocType.FOLDER
                 },
                 AllowMultiple = true,

@@ -26,7 +26,7 @@ namespace CoreOutlook
         /// </summary>
         public async void LoadSelectedMessagesAsync(object callback)
         {
-            Selection olkSel = ThisAddIn.OutlookApplication.ActiveExplorer().Selection;
+            Microsoft.Office.Interop.Outlook.Selection olkSel = ThisAddIn.OutlookApplication.ActiveExplorer().Selection;
             dynamic snd = callback;
             foreach (var item in olkSel)
             {

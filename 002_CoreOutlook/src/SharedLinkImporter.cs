@@ -3,9 +3,7 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Forms;
 using CoreShared2013;
-using CoreShared2013.AddinExpress.Controls.WinForms;
 using Forms = System.Windows.Forms;
-using Microsoft.Office.Cmn.Wpf.Controls.Controls.ModalForm;
 using Exception = System.Exception;
 using Microsoft.Office.Interop.Outlook;
 

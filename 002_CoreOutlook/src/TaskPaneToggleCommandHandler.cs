@@ -23,9 +23,9 @@ namespace CoreOutlook
             // text.
             if (_taskPaneVisible())
             {
-                return SharedResources.GetString(StringID.HidePaneLabel);
+                return SharedResources.GetString(StringID.Label_Hide);
             }
-            return SharedResources.GetString(StringID.ShowPaneLabel);
+            return SharedResources.GetString(StringID.Label_Show);
         }
 
         public override bool OnGetPressed(IRibbonControl control)

@@ -8,7 +8,6 @@ using CoreShared2013.TorbeTix;
 using CoreShared2013;
 using CoreShared2013.BrowserUI;
 using Microsoft.Win32;
-using CoreShared2013.WebAPI;
 
 namespace CoreOutlook
 {
@@ -206,7 +205,7 @@ namespace CoreOutlook
           
             _loginPageBridge.SetUpBridge(e.Url.AbsoluteUri);
             _coreLandingPageBridge.SetUpBridge(e.Url.AbsoluteUri);
-            _coreLandingPageBridge.SessionSetUp();
+            _coreLandingPageBridge.SessionSetUp(e.Url.AbsoluteUri);
 
             RegisterDropHandler();
 

@@ -49,6 +49,37 @@ namespace CoreOutlook
 
         public int ID { get { return _ID; } }
 
+        public WrappedExplorer(Explorer explorer, int id, IntPtr explorerWindow)
+        {
+            _Explorer = explorer;
+            _ID = id;
+            _ExplorerWindow = explorerWindow;
+
+            var paneControl = new TaskPaneUserControl(new OutlookVerbProvider());
+            _taskPane = new TaskPaneWrapper(Globals.ThisAddIn.CustomTaskPanes.Add(paneControl, SharedResources.GetString(StringID.Core), explorer), TaskPaneWrapper.TASK_PANE_DEFAULT_WIDTH, true);
+            _InlineResponseDropFromCoreHelper = new InlineResponseDropFromCoreHelper(explorer, explorerWindow);
+
+            _commandHandlers = new CommandCallbackHandlers();
+            _commandHandlers.AddHandler("CoreOutlookGroupMail", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters() { commandIDs = { "CoreOutlookGroupMail" }, labelID = StringID.Core }));
+            _commandHandlers.AddHandler("CoreOutlookGroupMail-SaveToCore", new SaveToCoreCommandHandler(new CommandCallbackConfigParameters() { commandIDs = { "CoreOutlookGroupMail-SaveToCore" }, labelID = StringID.Label_SaveToCore, imageID = ImageID.Save, screenTipID = StringID.ScreenTip_SaveToCore, asyncFunc = SaveSelectionToCoreAsync }, Selection));
+            var mailItemHandler = new ContextMenuDocumentHandler(Selection);
+            mailItemHandler.AddCommandAsyncFunc("ContextMenuMailItem-SaveToCore", SaveSelectionToCoreAsync);
+            _commandHandlers.AddHandler("ContextMenuMailItem-SaveToCore", mailItemHandler);
+            var multipleItemsHandler = new ContextMenuMultipleSelectedItemsHandler(Selection);
+            multipleItemsHandler.AddCommandAsyncFunc("ContextMenuMultipleItems-SaveToCore", SaveSelectionToCoreAsync);
+            _commandHandlers.AddHandler("ContextMenuMultipleItems-SaveToCore", multipleItemsHandler);
+            _commandHandlers.AddHandler("ContextMenuAttachments-SaveToCore", new SaveAttachmentsToCoreCommandHandler(new CommandCallbackConfigParameters() { commandIDs = { "ContextMenuAttachments-SaveToCore" }, labelID = StringID.Label_SaveAttachmentToCore, imageID = ImageID.Save }, null));
+            _commandHandlers.AddHandler("ContextMenuAttachments", new ContextMenuAttachmentsHandler());
+            _commandHandlers.AddHandler("toggleButtonTaskPane", new TaskPaneToggleCommandHandler(new CommandCallbackConfigParameters() { commandIDs = { "toggleButtonTaskPane" }, imageID = ImageID.Core, funcWithBool = ShowTaskPane }, IsTaskPaneVisible));
+
+            ((ExplorerEvents_Event)_Explorer).SelectionChange += OnSelectionChange;
+            ((ExplorerEvents_Event)_Explorer).Close += OnClose;
+            ((ExplorerEvents_Event)_Explorer).Activate += WrappedExplorer_Activate;
+            ((ExplorerEvents_Event)_Explorer).FolderSwitch += WrappedExplorer_FolderSwitch;
+            _Explorer.AttachmentSelectionChange += WrappedExplorer_AttachmentSelectionChange;
+            _Explorer.InlineResponse += WrappedExplorer_InlineResponse;
+        }
+
         public Selection Selection
         {
             get
@@ -68,6 +99,22 @@ namespace CoreOutlook
         private void WrappedExplorer_AttachmentSelectionChange()
         {
             VerbManager.Ribbon.Invalidate();
+        }
+
+        /// <summary>
+        /// A reply written in the reading pane gets its own attachments worker, as a compose
+        /// window does.
+        /// </summary>
+        private void WrappedExplorer_InlineResponse(object Item)
+        {
+            _MailItem = Item as MailItem;
+            if (_MailItem != null)
+            {
+                _attsWorker = new AttachmentsWorker(this, ref _MailItem);
+                ((ItemEvents_10_Event)_MailItem).Send += WrappedExplorer_Send;
+                _MailItem.BeforeAttachmentRead += _MailItem_BeforeAttachmentRead;
+                _MailItem.AttachmentRemove += _attsWorker.OnRemoveAttachment;
+            }
         }
 
         // BCGD-1015: Method redundancy fix

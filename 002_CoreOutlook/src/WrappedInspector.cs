@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using CoreShared2013;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
@@ -37,6 +39,40 @@ namespace CoreOutlook
         {
             get { return _commandHandlers; }
             set { _commandHandlers = value; }
+        }
+
+        /// <summary>
+        /// Wraps the window of one mail; the read ribbon's and the compose ribbon's handlers are
+        /// both registered, the ribbon shown picks its own.
+        /// </summary>
+        public WrappedInspector(Microsoft.Office.Interop.Outlook.Inspector inspector, MailItem mail, int id, IntPtr inspectorWindow)
+        {
+            _Inspector = inspector;
+            _MailItem = mail;
+            ID = id;
+            _InspectorWindow = inspectorWindow;
+            _attsWorker = new AttachmentsWorker(this, ref _MailItem);
+
+            var paneControl = new TaskPaneUserControl();
+            paneControl.StartDrop += TaskPaneUserControl_StartDrop;
+            paneControl.EndDrop += TaskPaneUserControl_EndDrop;
+            _taskPane = new TaskPaneWrapper(Globals.ThisAddIn.CustomTaskPanes.Add(paneControl, SharedResources.GetString(StringID.Core), inspector));
+
+            _commandHandlers = new CommandCallbackHandlers();
+            _commandHandlers.AddHandler("CoreOutlookGroups", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters() { commandIDs = { "CoreOutlookGroupRead", "CoreOutlookGroupCompose" }, labelID = StringID.Core }));
+            _commandHandlers.AddHandler("CoreOutlookGroupRead-SaveToCore", new SaveToCoreCommandHandler(new CommandCallbackConfigParameters() { commandIDs = { "CoreOutlookGroupRead-SaveToCore" }, labelID = StringID.Label_SaveToCore, imageID = ImageID.Save, screenTipID = StringID.ScreenTip_SaveToCore, asyncFunc = SaveItemToCoreAsync }, new InspectorSelection(inspector)));
+            _commandHandlers.AddHandler("CoreOutlookGroupRead-SaveAttachmentsToCore", new SaveAttachmentsToCoreCommandHandler(new CommandCallbackConfigParameters() { commandIDs = { "CoreOutlookGroupRead-SaveAttachmentsToCore" }, labelID = StringID.Label_SaveAttachmentToCore, imageID = ImageID.Save }, inspector));
+            _commandHandlers.AddHandler("CoreOutlookGroupCompose-InsertFromCore", new InsertFromCoreCommandHandler(new CommandCallbackConfigParameters() { commandIDs = { "CoreOutlookGroupCompose-InsertFromCore" }, labelID = StringID.Label_InsertFromCore, imageID = ImageID.Open, asyncFunc = _attsWorker.InsertFromCORE }, inspector));
+            _commandHandlers.AddHandler("CoreOutlookGroupCompose-InsertLinkFromCore", new InsertFromCoreCommandHandler(new CommandCallbackConfigParameters() { commandIDs = { "CoreOutlookGroupCompose-InsertLinkFromCore" }, labelID = StringID.Label_InsertLinkFromCore, imageID = ImageID.Link, asyncFunc = _attsWorker.InsertLinkFromCORE }, inspector));
+            _commandHandlers.AddHandler("CoreOutlookGroupCompose-EditLinks", new EditLinksAttachmentHandler(new CommandCallbackConfigParameters() { commandIDs = { "CoreOutlookGroupCompose-EditLinks" }, labelID = StringID.Label_EditLinksAttachment, imageID = ImageID.EditLinks, func = _attsWorker.EditLinksAttachment }));
+            _commandHandlers.AddHandler("toggleButtonTaskPane", new TaskPaneToggleCommandHandler(new CommandCallbackConfigParameters() { commandIDs = { "toggleButtonTaskPane" }, imageID = ImageID.Core, funcWithBool = ShowTaskPane }, IsTaskPaneVisible));
+
+            ((InspectorEvents_Event)_Inspector).Activate += WrappedInspector_Activate;
+            ((InspectorEvents_Event)_Inspector).Close += WrappedInspector_Close;
+            _Inspector.AttachmentSelectionChange += WrappedInspector_AttachmentSelectionChange;
+            ((ItemEvents_10_Event)_MailItem).Send += WrappedInspector_Send;
+            _MailItem.BeforeAttachmentRead += _MailItem_BeforeAttachmentRead;
+            _MailItem.AttachmentRemove += _attsWorker.OnRemoveAttachment;
         }
 
         #region Attachments
@@ -114,6 +150,37 @@ namespace CoreOutlook
                 RegisterDropHandler();
             }
             RaiseInvalidateControl("toggleButtonTaskPane");
+        }
+
+        private void WrappedInspector_Close()
+        {
+            UnRegisterDropHandler();
+            if (InspectorClosedEvent != null)
+            {
+                InspectorClosedEvent(ID);
+            }
+        }
+
+        /// <summary>
+        /// Saves the open mail to a temporary .msg file and uploads it to Core as the explorer does
+        /// with its selection; the file is deleted afterwards.
+        /// </summary>
+        public async Task<bool> SaveItemToCoreAsync()
+        {
+            var fileSaver = new FileSaver(_MailItem);
+            string tempFile = fileSaver.saveToNimbus();
+            string fileName = fileSaver.getFileName();
+            if (string.IsNullOrEmpty(fileName))
+            {
+                fileName = SharedResources.GetString(StringID._NotAvailableContentName);
+            }
+            var fileInfoList = new List<SimpleFileInfo>();
+            fileInfoList.Add(new SimpleFileInfo() { FileName = string.Join(" ", (fileName + @".msg").Split(Path.GetInvalidFileNameChars())), FilePath = tempFile, Size = new FileInfo(tempFile).Length });
+
+            bool retValue = await CoreShared2013.TorbeTix.Core.Instance().UploadFilesWithUI(fileInfoList, this, null);
+
+            File.Delete(tempFile);
+            return retValue;
         }
 
         private void RegisterDropHandler()

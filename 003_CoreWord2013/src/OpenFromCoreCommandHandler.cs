@@ -21,7 +21,7 @@ namespace CoreWord2013
 		{
 			if (control.Id == "btnOpenFromCore")
 			{
-				return SharedResources.GetImage(ImageID.OpenFromCore);
+				return SharedResources.GetImage(ImageID.Open);
 			}
 
 			// Other control ids get no image, and empty strings for label and tip.
@@ -39,7 +39,7 @@ namespace CoreWord2013
 
 			if (control.Id == "btnOpenFromCore")
 			{
-				result = SharedResources.GetString(StringID.OpenFromCoreSettingsLabel);
+				result = SharedResources.GetString(StringID.Label_OpenFromCore);
 			}
 
 			return result;
@@ -51,7 +51,7 @@ namespace CoreWord2013
 
 			if (control.Id == "btnOpenFromCore")
 			{
-				result = SharedResources.GetString(StringID.HelpText);
+				result = SharedResources.GetString(StringID.ScreenTip_OpenFromCore);
 			}
 
 			return result;

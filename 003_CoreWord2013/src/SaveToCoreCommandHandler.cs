@@ -25,7 +25,7 @@ namespace CoreWord2013
         public override Image OnGetImage(IRibbonControl control)
         {
             if (control.Id == "btnSaveToCore" || control.Id == "btnSaveToCoreBS")
-                return SharedResources.GetImage(ImageID.SaveToCore);
+                return SharedResources.GetImage(ImageID.Save);
 
 	        // Ids other than the two save buttons get no image and an empty label and screen tip.
 	        return null;
@@ -41,7 +41,7 @@ namespace CoreWord2013
             string result = string.Empty;
             
             if (control.Id == "btnSaveToCore" || control.Id == "btnSaveToCoreBS")
-                result = SharedResources.GetString(StringID.SaveToCoreCommandHandlerLabel);    
+                result = SharedResources.GetString(StringID.Label_SaveToCore);    
             
             return result;
         }
@@ -51,7 +51,7 @@ namespace CoreWord2013
             string result = string.Empty;
             
             if (control.Id == "btnSaveToCore" || control.Id == "btnSaveToCoreBS")
-                result = SharedResources.GetString(StringID.HelpText);    
+                result = SharedResources.GetString(StringID.ScreenTip_SaveToCore);    
             
             return result;
         }

@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using CoreShared2013;
-using CoreShared2013.OTShared;
 using CoreShared2013.TorbeTix;
 
 namespace CoreExcel2013

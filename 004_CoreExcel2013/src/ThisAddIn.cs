@@ -2,6 +2,7 @@ using System;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using CoreShared2013;
+using TorbeTix = CoreShared2013.TorbeTix;
 
 namespace CoreExcel2013
 {
@@ -68,33 +69,33 @@ namespace CoreExcel2013
             this.CommandHandlers.AddHandler("CoreExcelGroup", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreExcelGroup" },
-                labelID = StringID.CORE_GROUP_TITLE
+                labelID = StringID.Core
             }));
 
             this.CommandHandlers.AddHandler("SaveToCore", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "SaveToCore", "SaveToCoreBS" },
-                labelID = StringID.CORE_SAVE_DOCUMENT_LABEL,
-                imageID = ImageID.CORE_SAVE_DOCUMENT_IMAGE,
-                screenTipID = StringID.CORE_SAVE_DOCUMENT,
+                labelID = StringID.Label_SaveToCore,
+                imageID = ImageID.Save,
+                screenTipID = StringID.ScreenTip_SaveToCore,
                 asyncFunc = SaveDocumentToCore
             }));
 
             this.CommandHandlers.AddHandler("OpenFromCore", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "OpenFromCore", "OpenFromCoreBS" },
-                labelID = StringID.CORE_OPEN_DOCUMENT_LABEL,
-                imageID = ImageID.CORE_OPEN_DOCUMENT_IMAGE,
-                screenTipID = StringID.CORE_OPEN_DOCUMENT,
+                labelID = StringID.Label_OpenFromCore,
+                imageID = ImageID.Open,
+                screenTipID = StringID.ScreenTip_OpenFromCore,
                 asyncFunc = OpenDocumentFromCore
             }));
 
             this.CommandHandlers.AddHandler("InsertPictureFromCore", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "InsertPictureFromCore", "InsertPictureFromCoreBS" },
-                labelID = StringID.CORE_INSERT_PICTURE_LABEL,
-                imageID = ImageID.CORE_INSERT_PICTURE_IMAGE,
-                screenTipID = StringID.CORE_INSERT_PICTURE_LABEL,
+                labelID = StringID.Label_InsertPictureFromCore,
+                imageID = ImageID.Picture,
+                screenTipID = StringID.Label_InsertPictureFromCore,
                 asyncFunc = InsertPictureFromCore
             }));
 
@@ -102,108 +103,113 @@ namespace CoreExcel2013
             this.CommandHandlers.AddHandler("CoreExcelInfoGroup", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreExcelInfoGroup" },
-                labelID = StringID.CORE_GROUP_TITLE
+                labelID = StringID.Core
             }));
 
             this.CommandHandlers.AddHandler("CoreTags", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreTags", "CoreTagsBS" },
-                labelID = StringID.CORE_GROUP_TAGS,
-                imageID = ImageID.CORE_EDIT_TAGS_IMAGE,
-                screenTipID = StringID.CORE_EDIT_TAGS,
+                labelID = StringID.Label_Tags,
+                imageID = ImageID.Tags,
+                screenTipID = StringID.ScreenTip_Tags,
                 asyncFunc = EditTags
             }));
 
             this.CommandHandlers.AddHandler("CoreCollaborators", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreCollaborators", "CoreCollaboratorsBS" },
-                labelID = StringID.CORE_GROUP_COLLABORATORS,
-                imageID = ImageID.CORE_EDIT_COLLABORATOR_IMAGE,
-                screenTipID = StringID.CORE_EDIT_COLLABORATOR,
+                labelID = StringID.Label_Collaborators,
+                imageID = ImageID.Collaborators,
+                screenTipID = StringID.ScreenTip_Collaborators,
                 asyncFunc = EditCollaborators
             }));
 
             this.CommandHandlers.AddHandler("CoreComments", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreComments", "CoreCommentsBS" },
-                labelID = StringID.CORE_GROUP_COMMENTS,
-                imageID = ImageID.CORE_EDIT_COMMENTS_IMAGE,
-                screenTipID = StringID.CORE_EDIT_COMMENTS,
+                labelID = StringID.Label_Comments,
+                imageID = ImageID.Comments,
+                screenTipID = StringID.ScreenTip_Comments,
                 asyncFunc = EditComments
             }));
 
             this.CommandHandlers.AddHandler("SaveTask", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "SaveTask" },
-                labelID = StringID.CORE_GROUP_TITLE,
-                imageID = ImageID.CORE_LOGO_IMAGE
+                labelID = StringID.Core,
+                imageID = ImageID.Core
             }));
 
             this.CommandHandlers.AddHandler("SaveGroupBS", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "SaveGroupBS" },
-                labelID = StringID.CORE_GROUP_TITLE
+                labelID = StringID.Core
             }));
 
             this.CommandHandlers.AddHandler("OpenTask", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "OpenTask" },
-                labelID = StringID.CORE_GROUP_TITLE,
-                imageID = ImageID.CORE_LOGO_IMAGE
+                labelID = StringID.Core,
+                imageID = ImageID.Core
             }));
 
             this.CommandHandlers.AddHandler("OpenGroupBS", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "OpenGroupBS" },
-                labelID = StringID.CORE_GROUP_TITLE
+                labelID = StringID.Core
             }));
 
             this.CommandHandlers.AddHandler("CoreTabBS", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreTabBS" },
-                labelID = StringID.CORE_BACKSTAGE_LABEL,
-                imageID = ImageID.CORE_LOGO_IMAGE,
-                titleID = StringID.CORE_BACKSTAGE_LABEL
+                labelID = StringID.Core,
+                imageID = ImageID.Core,
+                titleID = StringID.Core
             }));
 
             this.CommandHandlers.AddHandler("CoreTagsGroupBS", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreTagsGroupBS" },
-                labelID = StringID.CORE_GROUP_TAGS,
-                helperTextID = StringID.CORE_STATUS_TAGS
+                labelID = StringID.Label_Tags,
+                helperTextID = StringID.HelperText_Tags
             }));
 
             this.CommandHandlers.AddHandler("CoreCollabGroupBS", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreCollabGroupBS" },
-                labelID = StringID.CORE_GROUP_COLLABORATORS,
-                helperTextID = StringID.CORE_STATUS_COLLABORATORS
+                labelID = StringID.Label_Collaborators,
+                helperTextID = StringID.HelperText_Collaborators
             }));
 
             this.CommandHandlers.AddHandler("CoreCommentsGroupBS", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreCommentsGroupBS" },
-                labelID = StringID.CORE_GROUP_COMMENTS,
-                helperTextID = StringID.CORE_STATUS_COMMENTS
+                labelID = StringID.Label_Comments,
+                helperTextID = StringID.HelperText_Comments
             }));
 
             this.CommandHandlers.AddHandler("CoreMetaData", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreMetaData", "CoreMetaDataBS" },
-                labelID = StringID.CORE_GROUP_METADATA,
-                imageID = ImageID.CORE_EDIT_METADATA_IMAGE,
-                screenTipID = StringID.CORE_EDIT_METADATA,
+                labelID = StringID.Label_MetaData,
+                imageID = ImageID.MetaData,
+                screenTipID = StringID.ScreenTip_MetaData,
                 asyncFunc = EditMetaData
             }));
 
             this.CommandHandlers.AddHandler("CoreMetaDataGroupBS", new CommandCallbackHandlerExcelBase(new CommandCallbackConfigParameters()
             {
                 commandIDs = { "CoreMetaDataGroupBS" },
-                labelID = StringID.CORE_GROUP_METADATA,
-                helperTextID = StringID.CORE_STATUS_METADATA
+                labelID = StringID.Label_MetaData,
+                helperTextID = StringID.HelperText_MetaData
             }));
 
             CheckRibbonFlagsAsync(null);
+        }
+
+        public IRibbonCommandCallbackBase GetCommandHandler(IRibbonControl control)
+        {
+            return _commandHandlers.GetCommandHandler(control);
         }
 
         void ThisAddIn_Shutdown(object sender, System.EventArgs e)
@@ -318,6 +324,11 @@ namespace CoreExcel2013
             activeWorksheet.Shapes.AddPicture(path, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, 10, 10, 300, 300);
         }
 
+        public void InsertFile(string path)
+        {
+            throw new NotSupportedException();
+        }
+
         public string GetFileDirectory()
         {
 
@@ -396,7 +407,7 @@ namespace CoreExcel2013
 
         protected override Microsoft.Office.Core.IRibbonExtensibility CreateRibbonExtensibilityObject()
         {
-            this.CommandHandlers.AddHandler("Core", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters() { commandIDs = { "Core" }, labelID = StringID.CORE_GROUP_TITLE }));
+            this.CommandHandlers.AddHandler("Core", new CommandCallbackHandlerBase(new CommandCallbackConfigParameters() { commandIDs = { "Core" }, labelID = StringID.Core }));
 
             if (_verbManager == null)
             {

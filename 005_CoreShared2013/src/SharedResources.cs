@@ -137,6 +137,8 @@ namespace CoreShared2013
                     { ReturnValue = Properties.Resources.Screentip_MetaData; break; }
                 case StringID.BlackSubjectEmail_Default:
                     { ReturnValue = Properties.Resources.BlackSubjectEmail_Default; break; }
+                case StringID._NotAvailableContentName:
+                    { ReturnValue = Properties.Resources.NotAvailableContentName; break; }
                 case StringID.SpinnerHTML:
                     { ReturnValue = Properties.Resources.SpinnerWithMessage; break; }
                 case StringID.Connecting:

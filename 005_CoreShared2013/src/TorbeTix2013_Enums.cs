@@ -71,6 +71,7 @@ namespace CoreShared2013
         ScreenTip_Tags,
         ScreenTip_MetaData,
         BlackSubjectEmail_Default,
+        _NotAvailableContentName,
         SpinnerHTML,
         Connecting,
         UnsupportedBrowserHTML,

@@ -38,6 +38,9 @@ namespace OfficeHost
             switch (name)
             {
                 case "PowerPoint": return new PowerPointHost();
+                case "Excel": return new ExcelHost();
+                case "Word": return new WordHost();
+                case "Outlook": return new OutlookHost();
             }
             return null;
         }
@@ -49,7 +52,7 @@ namespace OfficeHost
             var host = args.Length > 0 ? ui.Invoke(() => CreateHost(args[0])) : null;
             if (host == null)
             {
-                Console.Error.WriteLine("usage: OfficeHost <PowerPoint>");
+                Console.Error.WriteLine("usage: OfficeHost <PowerPoint|Excel|Word|Outlook>");
                 return 2;
             }
             var loader = ui.Invoke(() => new AddInLoader(host.AddInType, host.Application));

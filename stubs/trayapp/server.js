@@ -46,6 +46,7 @@
 //   POST /stub/metadata?ids=D1[,D2]   JSON body (optional) merged into the documents'
 //     metadata; emits MetadataComplete {resourceIDs, metadata}.
 //   POST /stub/flags?id=D&canViewMetadata=0|1   sets the flag fileEntry reports.
+//   POST /stub/flags?allowApp=0|1   sets the allowApp that testAppFlag reports (1 at start).
 //   POST /stub/notify?type=trayApp.session.end  emits `notification` {type} on /notification.
 //   GET  /stub/store   {userId, folders, documents:[{id, name, parentId, size, canViewMetadata}]}
 //   POST /stub/session?check=401,404,...&login=401   statuses the next session checks
@@ -268,7 +269,7 @@ async function route(req, res, url) {
     if (m[1] && Number(m[1]) !== store.userId) return send(res, 403, { message: 'unknown user' });
     return send(res, 200, { id: store.userId, name: 'Stand-in User' }, undefined, { authorization: `Bearer stand-in-${store.userId}-${Date.now()}` });
   }
-  if (p.toLowerCase() === '/portal/testappflag') return send(res, 200, { allowApp: true });
+  if (p.toLowerCase() === '/portal/testappflag') return send(res, 200, { allowApp: store.allowApp !== false });
 
   // documents and folders
   if ((m = p.match(/^\/api\/v1\/fileEntry\/(\d+)\/(\d*)$/))) {
@@ -379,6 +380,11 @@ async function route(req, res, url) {
     for (const d of docs) d.metadata = Object.assign(d.metadata || {}, metadata);
     saveIndex();
     return send(res, 200, broadcast('MetadataComplete', { resourceIDs: docs.map(d => String(d.id)), metadata }));
+  }
+  if (p === '/stub/flags' && q.has('allowApp')) {
+    store.allowApp = !['0', 'false'].includes(q.get('allowApp'));
+    saveIndex();
+    return send(res, 200, { allowApp: store.allowApp });
   }
   if (p === '/stub/flags') {
     const d = needDoc(q.get('id'));

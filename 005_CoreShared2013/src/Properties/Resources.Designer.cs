@@ -374,6 +374,15 @@ namespace CoreShared2013.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to No Subject.
+        /// </summary>
+        internal static string NotAvailableContentName {
+            get {
+                return ResourceManager.GetString("NotAvailableContentName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap open_from_core_blue_32 {

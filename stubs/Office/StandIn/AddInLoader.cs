@@ -51,6 +51,9 @@ namespace OfficeStandIn
             var ready = new ManualResetEventSlim();
             _thread = new Thread(() =>
             {
+                // Mono's controls would put their own context in place when created (an add-in's
+                // task pane at startup), one whose posts go to the thread that first made a control.
+                WindowsFormsSynchronizationContext.AutoInstall = false;
                 SetSynchronizationContext(this);
                 System.Windows.Forms.Application.ThreadException += (s, e) => HostLog.Error("a callback", e.Exception);
                 _main.Load += (s, e) => ready.Set();
@@ -124,11 +127,64 @@ namespace OfficeStandIn
 
     public class TaskPanes : List<object>, CustomTaskPaneCollection
     {
+        public CustomTaskPane Add(UserControl control, string title, object window)
+        {
+            var pane = new TaskPane(control, title, window);
+            Add(pane);
+            return pane;
+        }
+
         public void BeginInit() { }
 
         public void EndInit() { }
 
         public void Dispose() { Clear(); }
+    }
+
+    /// <summary>
+    /// A pane of one window holding the add-in's control; it starts hidden, and a change of Visible
+    /// raises VisibleChanged, as the user showing or closing the pane does.
+    /// </summary>
+    public class TaskPane : CustomTaskPane
+    {
+        private bool _visible;
+
+        public TaskPane(UserControl control, string title, object window)
+        {
+            Control = control;
+            Title = title;
+            Window = window;
+        }
+
+        public UserControl Control { get; private set; }
+        public string Title { get; private set; }
+        public object Window { get; private set; }
+        public int Width { get; set; }
+
+        public bool Visible
+        {
+            get { return _visible; }
+            set
+            {
+                if (_visible == value)
+                    return;
+                _visible = value;
+                VisibleChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler VisibleChanged;
+
+        public void Dispose() { Control.Dispose(); }
+    }
+
+    /// <summary>
+    /// A host that hands its windows to the ribbon callbacks as their Context (Outlook): the window
+    /// a ribbon belongs to or, for a control of a context menu, what was right-clicked.
+    /// </summary>
+    public interface IRibbonContextHost
+    {
+        object RibbonContext(string ribbonId, string contextMenu);
     }
 
     public partial class VstoFactory : Factory, RibbonFactory
@@ -185,6 +241,11 @@ namespace OfficeStandIn
         public XDocument Xml { get; private set; }
         public RibbonUI UI { get; private set; }
 
+        /// <summary>
+        /// Gives the context of a control when the caller gives none, as Office always hands one.
+        /// </summary>
+        public IRibbonContextHost Host { get; set; }
+
         public IEnumerable<XElement> Controls
         {
             get { return Xml.Descendants().Where(e => e.Attribute("id") != null || e.Attribute("idMso") != null); }
@@ -204,6 +265,7 @@ namespace OfficeStandIn
             var control = Find(id);
             if (control == null)
                 return null;
+            context = context ?? DefaultContext(control);
             var callback = (string)control.Attribute("get" + char.ToUpper(property[0]) + property.Substring(1));
             if (callback != null)
                 return Call(callback, new RibbonControl(id, context));
@@ -219,6 +281,7 @@ namespace OfficeStandIn
             var action = control == null ? null : (string)control.Attribute("onAction");
             if (action == null)
                 throw new ArgumentException("no onAction for " + id);
+            context = context ?? DefaultContext(control);
             var ribbonControl = new RibbonControl(id, context);
             if (control.Name.LocalName == "toggleButton" || control.Name.LocalName == "checkBox")
             {
@@ -227,6 +290,14 @@ namespace OfficeStandIn
             }
             else
                 Call(action, ribbonControl);
+        }
+
+        private object DefaultContext(XElement control)
+        {
+            if (Host == null)
+                return null;
+            var menu = control.Ancestors().FirstOrDefault(e => e.Name.LocalName == "contextMenu");
+            return Host.RibbonContext(RibbonId, menu == null ? null : (string)menu.Attribute("idMso"));
         }
 
         private object Call(string name, params object[] args)
@@ -257,9 +328,11 @@ namespace OfficeStandIn
     {
         private readonly Dictionary<string, Ribbon> _ribbons = new Dictionary<string, Ribbon>();
         private IRibbonExtensibility _extensibility;
+        private readonly object _application;
 
         public AddInLoader(Type addInType, object application)
         {
+            _application = application;
             var factory = new VstoFactory();
             var ctor = addInType.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
                 .First(c => c.GetParameters().Length == 2);
@@ -282,6 +355,7 @@ namespace OfficeStandIn
                 if (_extensibility == null)
                     _extensibility = (IRibbonExtensibility)Call("CreateRibbonExtensibilityObject");
                 ribbon = new Ribbon(ribbonId, _extensibility.GetCustomUI(ribbonId), _extensibility);
+                ribbon.Host = _application as IRibbonContextHost;
                 _ribbons[ribbonId] = ribbon;
             }
             return ribbon;

@@ -13,6 +13,18 @@ namespace Microsoft.Office.Tools
 
     public interface CustomTaskPaneCollection : IDisposable, ISupportInitialize
     {
+        /// <summary>
+        /// A pane for one window of the host (for Outlook an Explorer or Inspector).
+        /// </summary>
+        CustomTaskPane Add(System.Windows.Forms.UserControl control, string title, object window);
+    }
+
+    public interface CustomTaskPane : IDisposable
+    {
+        System.Windows.Forms.UserControl Control { get; }
+        bool Visible { get; set; }
+        int Width { get; set; }
+        event EventHandler VisibleChanged;
     }
 
     public interface ICachedDataProvider
