@@ -182,14 +182,17 @@ namespace Program.Tests
                     foreach (var other in new[] { "", "999999", "../../../portal/testAppFlag?" })
                         Assert.Equal(allow, await CommandCallbackHandlerExcelBase.TestFileFlagAsync(other, "1001"));
                 }
-                // the app flag (allowApp true) sets the same answer
-                await Post("/stub/flags?id=" + id + "&canViewMetadata=0");
-                Assert.False(await CommandCallbackHandlerExcelBase.TestFileFlagAsync(id, "1001"));
-                Assert.True(await CommandCallbackHandlerExcelBase.TestAppFlagAsync());
-                Assert.True(await CommandCallbackHandlerExcelBase.TestFileFlagAsync("", "1001"));
+                // the app flag sets the same answer
+                foreach (var allow in new[] { false, true })
+                {
+                    await Post("/stub/flags?allowApp=" + (allow ? 1 : 0));
+                    Assert.Equal(allow, await CommandCallbackHandlerExcelBase.TestAppFlagAsync());
+                    Assert.Equal(allow, await CommandCallbackHandlerExcelBase.TestFileFlagAsync("", "1001"));
+                }
             }
             finally
             {
+                await Post("/stub/flags?allowApp=1");
                 await Post("/stub/flags?id=" + id + "&canViewMetadata=1");
             }
         }

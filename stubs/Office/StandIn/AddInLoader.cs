@@ -43,7 +43,7 @@ namespace OfficeStandIn
     /// </summary>
     public class UiThread : SynchronizationContext, IDisposable
     {
-        private readonly Form _main = new Form { ShowInTaskbar = false, Opacity = 0 };
+        private Form _main;
         private readonly Thread _thread;
 
         public UiThread()
@@ -56,6 +56,8 @@ namespace OfficeStandIn
                 WindowsFormsSynchronizationContext.AutoInstall = false;
                 SetSynchronizationContext(this);
                 System.Windows.Forms.Application.ThreadException += (s, e) => HostLog.Error("a callback", e.Exception);
+                // Made on this thread, so that Invoke always runs here.
+                _main = new Form { ShowInTaskbar = false, Opacity = 0 };
                 _main.Load += (s, e) => ready.Set();
                 // A host's UI thread always has messages coming; Mono's modal loops only look at
                 // a DialogResult set from a socket thread when a message arrives.
