@@ -33,8 +33,13 @@ namespace Program.Tests
         }
     }
 
+    // An add-in loads once a process: the Outlook test classes share one.
+    [CollectionDefinition("Outlook")]
+    public class OutlookCollection : ICollectionFixture<OutlookHostFixture> { }
+
     // The Outlook add-in as the stand-in host loads it, against the companion stand-in.
-    public class OutlookTests : IClassFixture<OutlookHostFixture>, IDisposable
+    [Collection("Outlook")]
+    public class OutlookTests : IDisposable
     {
         const string LinksMarker = "http://schemas.microsoft.com/mapi/string/{FFF40745-D92F-4C11-9E14-92701F001EB3}/AlraVia.Core";
         static readonly string[] AttachmentCommands = { "OpenAttach", "PrintAttach", "SaveAttachAs", "CutAttach", "CopyAttach", "RemoveAttach" };
