@@ -123,7 +123,7 @@ namespace CoreOutlook
             {
                 // Writing an empty document clears the current page before the message is set.
                 HtmlDocument doc = webBrowserCtrl.Document;
-                doc.Write(string.Empty);
+                doc?.Write(string.Empty);
                 string messageBody = SharedResources.GetUnsupportedBrowserHTML();
                 webBrowserCtrl.DocumentText = messageBody;
             }

@@ -58,7 +58,7 @@ namespace OfficeStandIn
                 System.Windows.Forms.Application.ThreadException += (s, e) => HostLog.Error("a callback", e.Exception);
                 // Made on this thread, so that Invoke always runs here.
                 _main = new Form { ShowInTaskbar = false, Opacity = 0 };
-                _main.Load += (s, e) => ready.Set();
+                _main.Shown += (s, e) => ready.Set();
                 // A host's UI thread always has messages coming; Mono's modal loops only look at
                 // a DialogResult set from a socket thread when a message arrives.
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };

@@ -115,6 +115,24 @@ namespace OfficeStandIn
                 ActiveWindow = (object)OpenInspectors.LastOrDefault() ?? Explorer;
         }
 
+        /// <summary>
+        /// The user opening another explorer window on the folder.
+        /// </summary>
+        public OutlookExplorer OpenExplorer()
+        {
+            var explorer = new OutlookExplorer(this);
+            _explorers.Opened(explorer);
+            explorer.SetActive();
+            return explorer;
+        }
+
+        internal void Closed(OutlookExplorer explorer)
+        {
+            _explorers.Items.Remove(explorer);
+            if (ActiveWindow == explorer)
+                ActiveWindow = (object)OpenInspectors.LastOrDefault() ?? _explorers.Items.FirstOrDefault();
+        }
+
         internal void Sent(MailItem item)
         {
             SentMails.Add(item);
@@ -129,10 +147,13 @@ namespace OfficeStandIn
             public int Count { get { return Items.Count; } }
             public IEnumerator GetEnumerator() { return Items.ToArray().GetEnumerator(); }
 
-            // The stand-in has its one explorer from the start: no other one opens.
-#pragma warning disable 67
             public event ExplorersEvents_NewExplorerEventHandler NewExplorer;
-#pragma warning restore 67
+
+            public void Opened(OutlookExplorer explorer)
+            {
+                Items.Add(explorer);
+                Events.Raise("NewExplorer", NewExplorer, explorer);
+            }
         }
 
         private class InspectorList : Inspectors
@@ -194,11 +215,11 @@ namespace OfficeStandIn
         public event ExplorerEvents_ActivateEventHandler Activate;
         public event ExplorerEvents_SelectionChangeEventHandler SelectionChange;
         public event ExplorerEvents_10_AttachmentSelectionChangeEventHandler AttachmentSelectionChange;
+        public event ExplorerEvents_CloseEventHandler Close;
 
-        // The stand-in's explorer stays open on its one folder, and replies open in inspectors.
+        // The stand-in's explorer stays on its one folder, and replies open in inspectors.
 #pragma warning disable 67
         public event ExplorerEvents_FolderSwitchEventHandler FolderSwitch;
-        public event ExplorerEvents_CloseEventHandler Close;
         public event ExplorerEvents_10_InlineResponseEventHandler InlineResponse;
         public event ExplorerEvents_10_InlineResponseCloseEventHandler InlineResponseClose;
 #pragma warning restore 67
@@ -216,6 +237,15 @@ namespace OfficeStandIn
             Selection.Items.AddRange(mails);
             AttachmentSelection.Items.Clear();
             Events.Raise("Explorer.SelectionChange", SelectionChange);
+        }
+
+        /// <summary>
+        /// The user closing the window: Close is raised, then it is no longer among the explorers.
+        /// </summary>
+        public void CloseWindow()
+        {
+            Events.Raise("Explorer.Close", Close);
+            _application.Closed(this);
         }
 
         /// <summary>
