@@ -215,7 +215,7 @@ namespace Program.Tests
         public async Task SaveToCORE_SavesACoreWorkbookInPlaceAndUploadsOthersThenOpensTheStoredCopy()
         {
             var cached = await Cached("budget.xlsx");
-            var local = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "local.xlsx");
+            var local = Path.Combine(Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "excellocal")).FullName, "local.xlsx");
             File.Copy(cached, local, true);
             using (var excel = new Excel())
             {
@@ -286,7 +286,7 @@ namespace Program.Tests
         {
             var doc = await Document("budget.xlsx");
             var cached = await Cached("budget.xlsx");
-            var local = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "events.xlsx");
+            var local = Path.Combine(Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "excellocal")).FullName, "events.xlsx");
             File.Copy(cached, local, true);
             try
             {
