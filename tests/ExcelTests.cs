@@ -310,6 +310,8 @@ namespace Program.Tests
                     excel.Run(() => excel.App.Activate(workbook));
                     await Until(allowed, "activating its window did not check the flags");
 
+                    // the clean-up runs a second after its event: let the open's run first
+                    await Task.Delay(1500);
                     excel.Run(() => workbook.Save());
                     Assert.Contains(cached, recent());
                     await Until(() => !recent().Contains(cached), "saving did not clean the recent files");

@@ -221,6 +221,8 @@ namespace Program.Tests
         [Fact]
         public async Task RecentFiles_LoseCachedPresentationsAfterOpen()
         {
+            // the clean-up runs a second after its event: let earlier tests' runs end first
+            await Task.Delay(1500);
             var local = LocalFile("recent.pptx");
             Open(local);
             var cached = CachedFile("1001/82", "recent.pptx");
