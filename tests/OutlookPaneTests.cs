@@ -306,10 +306,16 @@ namespace Program.Tests
         [Fact]
         public async Task Notification_HidesThePaneOnlyWhenTheSessionOrTheConnectivityEnds()
         {
+            // sockets of windows that earlier tests closed may still be counted: wait until the count settles
             await Notify("trayApp.session.end");
-            await Listening(0);
+            int before = -1, now;
+            while ((now = await Notify("trayApp.other")) != before)
+            {
+                before = now;
+                await Task.Delay(1000);
+            }
             await LandingPage();
-            await Listening(1);
+            await Listening(before + 1);
             var pane = Pane(_window);
             await Notify("trayApp.session.start");
             await Notify("trayApp.other");
