@@ -306,16 +306,15 @@ namespace Program.Tests
         [Fact]
         public async Task Notification_HidesThePaneOnlyWhenTheSessionOrTheConnectivityEnds()
         {
-            // sockets of windows that earlier tests closed may still be counted: wait until the count settles
-            await Notify("trayApp.session.end");
-            int before = -1, now;
-            while ((now = await Notify("trayApp.other")) != before)
+            // every shown pane hides on a session end; then this window's pane is shown and attached again
+            var panes = (TaskPanes)typeof(ThisAddIn).GetField("CustomTaskPanes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_host.Loader.AddIn);
+            for (int i = 0; i < 30 && _host.Run(() => panes.Cast<TaskPane>().Any(p => p.Visible)); i++)
             {
-                before = now;
+                await Notify("trayApp.session.end");
                 await Task.Delay(1000);
             }
             await LandingPage();
-            await Listening(before + 1);
+            await Task.Delay(2000);
             var pane = Pane(_window);
             await Notify("trayApp.session.start");
             await Notify("trayApp.other");
