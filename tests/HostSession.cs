@@ -94,17 +94,20 @@ namespace Program.Tests
         }
 
         /// <summary>
-        /// A page-choice request to the companion stand-in; repeated until a dialog's socket took the event.
+        /// The page's choice, sent to the companion stand-in again until the page <typeparamref name="T"/>
+        /// closes: the stand-in sends the page's event to every socket, and the page's own socket may
+        /// join after the first one.
         /// </summary>
-        public static async Task<JObject> Choose(string pathAndQuery)
+        public async Task<JObject> Choose<T>(string pathAndQuery, string body = "") where T : Form
         {
+            await Dialog<T>();
             var deadline = DateTime.Now.AddSeconds(30);
             while (true)
             {
-                JObject answer = await Request(pathAndQuery, "");
-                if (answer["sockets"] == null || (int)answer["sockets"] > 0 || DateTime.Now > deadline)
+                var answer = await Request(pathAndQuery, body);
+                await Task.Delay(1000);
+                if (!Run(() => Application.OpenForms.OfType<T>().Any(f => f.Visible)) || DateTime.Now > deadline)
                     return answer;
-                await Task.Delay(200);
             }
         }
 

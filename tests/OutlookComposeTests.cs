@@ -72,26 +72,10 @@ namespace Program.Tests
             return string.Join(", ", mail.Attachments.Items.Select(a => a.FileName + "=" + a.PropertyAccessor.GetProperty(Tag)));
         }
 
-        /// <summary>
-        /// The page's choice, sent again until the page <typeparamref name="T"/> closes (other runs' dialogs may take the event).
-        /// </summary>
-        async Task<JObject> Choose<T>(string pathAndQuery, string body = "") where T : Form
-        {
-            await _host.Dialog<T>();
-            var deadline = DateTime.Now.AddSeconds(30);
-            while (true)
-            {
-                var answer = await HostSession.Request(pathAndQuery, body);
-                await Task.Delay(1000);
-                if (!_host.Run(() => Application.OpenForms.OfType<T>().Any(f => f.Visible)) || DateTime.Now > deadline)
-                    return answer;
-            }
-        }
-
         async Task InsertLinks(string ids)
         {
             _host.Click(_host.Ribbon(Compose), "CoreOutlookGroupCompose-InsertLinkFromCore");
-            await Choose<InsertLinkPage>("/stub/link?ids=" + ids);
+            await _host.Choose<InsertLinkPage>("/stub/link?ids=" + ids);
         }
 
         /// <summary>
@@ -117,7 +101,7 @@ namespace Program.Tests
         {
             var mail = Open().Item;
             _host.Click(_host.Ribbon(Compose), "CoreOutlookGroupCompose-InsertFromCore");
-            var chosen = await Choose<DownloadPage>("/stub/insert?ids=" + await HostSession.DocumentId("picture.png"));
+            var chosen = await _host.Choose<DownloadPage>("/stub/insert?ids=" + await HostSession.DocumentId("picture.png"));
 
             await _host.Until(() => mail.Attachments.Count == 1, "the file is attached");
             Assert.Equal("picture.png=AlraVia.Core.Attachment", Tags(mail));
@@ -187,7 +171,7 @@ namespace Program.Tests
             var files = JObject.Parse(_host.Run(() => ((UploadAndLinkPageCallback)_host.Page(page)).GetUploadFiles()));
             var temp = files["files"].Select(f => (string)f["FilePath"]).ToArray();
             Assert.Single(temp);
-            var stored = await Choose<UploadAndLinkPage>("/stub/upload?parentId=2&link=1&overwrite=1", files.ToString());
+            var stored = await _host.Choose<UploadAndLinkPage>("/stub/upload?parentId=2&link=1&overwrite=1", files.ToString());
 
             await _host.Until(() => sent != null, "the send goes on");
             Assert.True(sent);

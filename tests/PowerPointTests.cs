@@ -106,8 +106,7 @@ namespace Program.Tests
             int invalidations = HostSession.Invalidations;
 
             _host.Click(_ribbon, "OpenFromCore");
-            await _host.Dialog<DownloadPage>();
-            await HostSession.Choose("/stub/open?id=" + id);
+            await _host.Choose<DownloadPage>("/stub/open?id=" + id);
             await _host.Until(() => _app.Active != null, "no presentation was opened");
 
             Assert.Equal(Home + "/.otcoresettings\\1001\\" + id + "\\deck.pptx", _app.Active.FullName);
@@ -157,14 +156,12 @@ namespace Program.Tests
             Open(CachedFile("1001/78", "pictures.pptx"));
 
             _host.Click(_ribbon, "InsertPictureFromCore");
-            await _host.Dialog<DownloadPage>();
-            await HostSession.Choose("/stub/insert?ids=" + picture);
+            await _host.Choose<DownloadPage>("/stub/insert?ids=" + picture);
             await _host.Until(() => _app.Active.Pictures.Count == 1, "no picture was inserted");
 
             _app.Active.ViewType = PpViewType.ppViewSlideMaster;
             _host.Click(_ribbon, "InsertPictureFromCoreBS");
-            await _host.Dialog<DownloadPage>();
-            await HostSession.Choose("/stub/insert?ids=" + picture);
+            await _host.Choose<DownloadPage>("/stub/insert?ids=" + picture);
             await _host.Until(() => _app.Active.Pictures.Count == 2, "no picture was inserted in master view");
 
             Assert.StartsWith("slide: ", _app.Active.Pictures[0]);

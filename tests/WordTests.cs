@@ -94,8 +94,7 @@ namespace Program.Tests
             int id = await HostSession.DocumentId("report.docx");
 
             _host.Click(_ribbon, "btnOpenFromCore");
-            await _host.Dialog<DownloadPage>();
-            await HostSession.Choose("/stub/open?id=" + id);
+            await _host.Choose<DownloadPage>("/stub/open?id=" + id);
             await _host.Until(() => _app.Active != null, "no document was opened");
 
             Assert.Equal(Home + "/.otcoresettings\\1001\\" + id + "\\report.docx", _app.Active.FullName);

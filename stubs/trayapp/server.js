@@ -171,9 +171,10 @@ function broadcast(event, payload) {
 function setupSockets(io) {
   office = io.of('/officeService');
   notification = io.of('/notification');
-  notification.on('connection', s => log('/notification connected', s.id));
+  notification.on('connection', s => { log('/notification connected', s.id); s.on('disconnect', r => log(s.id, 'disconnected', r)); });
   office.on('connection', s => {
     log('/officeService connected', s.id);
+    s.on('disconnect', r => log(s.id, 'disconnected', r));
     const on = (ev, fn) => s.on(ev, (payload) => {
       try { fn(parsePayload(payload) || {}); } catch (e) { log(ev, 'failed:', e.message); }
     });
