@@ -171,7 +171,10 @@ function broadcast(event, payload) {
 function setupSockets(io) {
   office = io.of('/officeService');
   notification = io.of('/notification');
-  notification.on('connection', s => { log('/notification connected', s.id); s.on('disconnect', r => log(s.id, 'disconnected', r)); });
+  notification.on('connection', s => {
+    log('/notification connected', s.id);
+    s.on('disconnect', r => log(s.id, 'disconnected', r));
+  });
   office.on('connection', s => {
     log('/officeService connected', s.id);
     s.on('disconnect', r => log(s.id, 'disconnected', r));
