@@ -20,7 +20,7 @@ namespace Program.Tests
     [Collection("Outlook")]
     public class OutlookPaneTests : IDisposable
     {
-        const string PaneKey = @"Software\AlraVia\Core\Settings\Outlook\COREPane";
+        const string PaneKey = OutlookHostFixture.PaneKey;
         const string ContentId = "http://schemas.microsoft.com/mapi/proptag/0x3712001E";
         // An explorer window the user opened, whose pane holds the page of these tests (the main
         // explorer's pane stays hidden, as the other tests see it).
@@ -171,6 +171,34 @@ namespace Program.Tests
                     key.SetValue("COREPaneState", "Stateless");
                 _host.Run(() => { _app.OpenExplorer().CloseWindow(); return 0; });
                 Assert.Equal("Stateless", Registry.CurrentUser.OpenSubKey(PaneKey).GetValue("COREPaneState"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(PaneKey, false);
+            }
+        }
+
+        [Fact]
+        public async Task NewExplorer_ShowsThePaneWhenItWasShownAtTheLastClose()
+        {
+            await Notify("trayApp.session.end");
+            await Listening(0);
+            try
+            {
+                using (var key = Registry.CurrentUser.CreateSubKey(PaneKey))
+                    key.SetValue("COREPaneState", "Show");
+                var shown = _host.Run(() => _app.OpenExplorer());
+                Assert.True(Pane(shown).Visible);
+                Assert.Equal("Hide", Toggle(shown, "label"));
+                Assert.Equal(true, Toggle(shown, "pressed"));
+                await Listening(1);
+
+                using (var key = Registry.CurrentUser.CreateSubKey(PaneKey))
+                    key.SetValue("COREPaneState", "Hide");
+                var hidden = _host.Run(() => _app.OpenExplorer());
+                Assert.False(Pane(hidden).Visible);
+                Assert.Equal("Show", Toggle(hidden, "label"));
+                _host.Run(() => { hidden.CloseWindow(); shown.CloseWindow(); return 0; });
             }
             finally
             {

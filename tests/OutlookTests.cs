@@ -14,11 +14,19 @@ namespace Program.Tests
     public class OutlookHostFixture : IDisposable
     {
         public const string FilterKey = @"Software\AlraVia\Core\Settings\Outlook\MessageClassFilter";
+        public const string PaneKey = @"Software\AlraVia\Core\Settings\Outlook\COREPane";
         public readonly OutlookApplication Application = new OutlookApplication();
         public readonly HostSession Session;
+        // the pane state stored at the last close, put aside while the tests run (each explorer reads it)
+        readonly object _paneState;
 
         public OutlookHostFixture()
         {
+            using (var key = Registry.CurrentUser.OpenSubKey(PaneKey, true))
+            {
+                _paneState = key?.GetValue("COREPaneState");
+                key?.DeleteValue("COREPaneState", false);
+            }
             // read by the add-in at startup
             using (var key = Registry.CurrentUser.CreateSubKey(FilterKey))
                 key.SetValue("Secure", "IPM.Note.Secure*");
@@ -30,6 +38,9 @@ namespace Program.Tests
         {
             Session.Dispose();
             Registry.CurrentUser.DeleteSubKeyTree(FilterKey, false);
+            if (_paneState != null)
+                using (var key = Registry.CurrentUser.CreateSubKey(PaneKey))
+                    key.SetValue("COREPaneState", _paneState);
         }
     }
 

@@ -57,6 +57,12 @@ namespace CoreOutlook
 
             var paneControl = new TaskPaneUserControl(new OutlookVerbProvider());
             _taskPane = new TaskPaneWrapper(Globals.ThisAddIn.CustomTaskPanes.Add(paneControl, SharedResources.GetString(StringID.Core), explorer), TaskPaneWrapper.TASK_PANE_DEFAULT_WIDTH, true);
+            // The pane comes back shown when it was shown as the last explorer closed (see OnClose).
+            object paneState = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\AlraVia\Core\Settings\Outlook\COREPane")?.GetValue(@"COREPaneState");
+            if (paneState != null && paneState.ToString() == "Show")
+            {
+                _taskPane.Visible = true;
+            }
             _InlineResponseDropFromCoreHelper = new InlineResponseDropFromCoreHelper(explorer, explorerWindow);
 
             _commandHandlers = new CommandCallbackHandlers();
@@ -172,7 +178,7 @@ namespace CoreOutlook
             }
 
             // Figure out whether the taskpane is open, and store the
-            // value in the registry.  Read this back in WpfTaskPaneForm.
+            // value in the registry.  Read back in the constructor.
             Microsoft.Win32.RegistryKey paneKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(
               @"Software\AlraVia\Core\Settings\Outlook\COREPane");
 
