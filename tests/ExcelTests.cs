@@ -168,19 +168,21 @@ namespace Program.Tests
         }
 
         [Fact]
-        public async Task Flags_CanViewMetadataMustBeTrueAndNoOrBadAnswerKeepsTheLastOne()
+        public async Task Flags_CanViewMetadataMustBeTrueNoAnswerKeepsTheLastOneABadOneDenies()
         {
             var id = (string)(await Document("budget.xlsx"))["id"];
             try
             {
-                // no id (no call), an unknown document (404) and an answer without flags (through the
-                // catch) keep the last answer, false then true
+                // no id (no call) and an unknown document (404) keep the last answer, false then true;
+                // an answer without flags (through the catch) denies, and that is the last answer then
                 foreach (var allow in new[] { false, true })
                 {
                     await Post("/stub/flags?id=" + id + "&canViewMetadata=" + (allow ? 1 : 0));
                     Assert.Equal(allow, await CommandCallbackHandlerExcelBase.TestFileFlagAsync(id, "1001"));
-                    foreach (var other in new[] { "", "999999", "../../../portal/testAppFlag?" })
+                    foreach (var other in new[] { "", "999999" })
                         Assert.Equal(allow, await CommandCallbackHandlerExcelBase.TestFileFlagAsync(other, "1001"));
+                    Assert.False(await CommandCallbackHandlerExcelBase.TestFileFlagAsync("../../../portal/testAppFlag?", "1001"));
+                    Assert.False(await CommandCallbackHandlerExcelBase.TestFileFlagAsync("", "1001"));
                 }
                 // the app flag sets the same answer
                 foreach (var allow in new[] { false, true })

@@ -135,8 +135,10 @@ namespace CoreExcel2013
             }
             catch (Exception e)
             {
-                // Any failure, including bad JSON or a missing "flags" key, returns the last
-                // cached answer rather than denying.
+                // Any failure, including bad JSON or a missing "flags" key, denies: the file's
+                // permission was not confirmed.
+                Logger.Error(e.Message);
+                _allowMetadata = false;
                 return _allowMetadata;
             }
         }

@@ -39,16 +39,25 @@ namespace CoreExcel2013
 
         public static async System.Threading.Tasks.Task<bool> CheckRibbonFlagsAsync(Microsoft.Office.Interop.Excel.Workbook wb)
         {
-            if (wb == null)
+            try
             {
-                await CommandCallbackHandlerExcelBase.TestAppFlagAsync();
+                if (wb == null)
+                {
+                    await CommandCallbackHandlerExcelBase.TestAppFlagAsync();
+                }
+                else
+                {
+                    string userID = "";
+                    string documentID = "";
+                    CoreShared2013.TorbeTix.Core.Instance().GetUserIDDocID(wb.Path, ref userID, ref documentID);
+                    await CommandCallbackHandlerExcelBase.TestFileFlagAsync(documentID, userID);
+                }
             }
-            else
+            catch (Exception e)
             {
-                string userID = "";
-                string documentID = "";
-                CoreShared2013.TorbeTix.Core.Instance().GetUserIDDocID(wb.Path, ref userID, ref documentID);
-                await CommandCallbackHandlerExcelBase.TestFileFlagAsync(documentID, userID);
+                // Callers start this without awaiting it, so a failed check is logged here and the
+                // ribbon is still refreshed.
+                CoreShared2013.Logger.Error(e.Message);
             }
 
             if (VerbManager.Ribbon != null)
@@ -285,7 +294,8 @@ namespace CoreExcel2013
             if (paths.Count > 0)
             {
                 fileInserted = true;
-                Microsoft.Office.Interop.Excel.Worksheet activeWorksheet = this.Application.ActiveWorkbook.ActiveSheet;
+                // A chart sheet holds shapes too, so the active sheet is not cast to a worksheet.
+                dynamic activeWorksheet = this.Application.ActiveWorkbook.ActiveSheet;
                 foreach (string path in paths)
                 {
                     activeWorksheet.Shapes.AddPicture(path, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, 10, 10, 300, 300);
@@ -320,7 +330,7 @@ namespace CoreExcel2013
 
         public void InsertPicture(string path)
         {
-            Worksheet activeWorksheet = this.Application.ActiveWorkbook.ActiveSheet;
+            dynamic activeWorksheet = this.Application.ActiveWorkbook.ActiveSheet;
             activeWorksheet.Shapes.AddPicture(path, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, 10, 10, 300, 300);
         }
 
