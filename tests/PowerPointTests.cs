@@ -147,6 +147,21 @@ namespace Program.Tests
             await _host.Until(() => saves == 1, "the cached presentation was not saved in place");
             _app.PresentationSave -= saved;
             Assert.Empty(_host.Run(() => System.Windows.Forms.Application.OpenForms.OfType<SavePage>().ToList()));
+
+            // a save that fails (another program holds the file) uploads nothing
+            var held = LocalFile("held.pptx");
+            Open(held);
+            using (new FileStream(held, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                _host.Click(_ribbon, "SaveToCore");
+                var page = await _host.Dialog<SavePage>();
+                var saveOption = await HostSession.Request("/stub/save?name=held.pptx&parentId=2&overwrite=1", "");
+                _host.Run(() => { ((PageCallback)_host.Page(page)).ResponseSuccess(saveOption.ToString()); return 0; });
+                await Task.Delay(3000);
+                _host.Run(() => { page.Close(); return 0; });
+            }
+            Assert.Equal(held, _app.Active.FullName);
+            Assert.DoesNotContain((await HostSession.Request("/stub/store"))["documents"], d => (string)d["name"] == "held.pptx");
         }
 
         [Fact]

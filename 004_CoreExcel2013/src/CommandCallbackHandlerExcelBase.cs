@@ -79,7 +79,7 @@ namespace CoreExcel2013
             if (metaDataPermissionsResult.Length > 0)
             {
                 var perms = JObject.Parse(metaDataPermissionsResult);
-                string metaDataPermissionValid = perms.GetValue("allowApp").ToString();
+                string metaDataPermissionValid = perms.GetValue("allowApp")?.ToString();
                 if ((metaDataPermissionValid != null) && (metaDataPermissionValid.Length > 0))
                 {
                     // Only a case-insensitive "false" denies; any other non-empty value, such as

@@ -91,12 +91,11 @@ namespace CorePowerPoint2013
         {
             var trayAppSvc = new TrayAppServices();
             string flags = await trayAppSvc.TestAppFlagAsync("structuredMetadata=true");
-            // An empty reply leaves _allowMetadata unchanged. GetValue returns null when
-            // "allowApp" is absent, so ToString would then throw.
+            // An empty reply, or one without "allowApp", leaves _allowMetadata unchanged.
             if (flags.Length > 0)
             {
                 var results = JObject.Parse(flags);
-                var allowApp = results.GetValue("allowApp").ToString();
+                var allowApp = results.GetValue("allowApp")?.ToString();
                 if (!string.IsNullOrEmpty(allowApp))
                 {
                     // Only the exact text "false", in any letter case, turns metadata off. Any
@@ -126,7 +125,7 @@ namespace CorePowerPoint2013
                 if (fileEntry.Length > 0)
                 {
                     var results = JObject.Parse(fileEntry);
-                    var fileUserFlags = results.GetValue("flags").ToString();
+                    var fileUserFlags = results.GetValue("flags")?.ToString();
                     if (!string.IsNullOrEmpty(fileUserFlags))
                     {
                         // The "flags" field is itself JSON, so its string form is parsed a second
@@ -135,7 +134,7 @@ namespace CorePowerPoint2013
                         var opaque = jsonObj["canViewMetadata"];
                         // Metadata is shown only when canViewMetadata holds the boolean true. A
                         // missing key, false or any other value hides it.
-                        if (null != opaque && true == opaque.Value)
+                        if (null != opaque && opaque.Type == JTokenType.Boolean && true == opaque.Value)
                         {
                             _allowMetadata = true;
                         }

@@ -282,8 +282,11 @@ namespace CorePowerPoint2013
                 else
                     activePresentation.SaveAs(Path.Combine(path, Guid.NewGuid().ToString()), PpSaveAsFileType.ppSaveAsDefault, MsoTriState.msoTriStateMixed);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // The caller uploads the saved file next, so a failed save goes on to it.
+                Logger.Error(e.Message);
+                throw;
             }
         }
 
