@@ -105,6 +105,7 @@ namespace Program.Tests
 
             await _host.Until(() => mail.Attachments.Count == 1, "the file is attached");
             Assert.Equal("picture.png=AlraVia.Core.Attachment", Tags(mail));
+            Assert.Equal(Outlook.OlAttachmentType.olByValue, mail.Attachments.Items[0].Type);
             await _host.Until(() => !chosen["payload"]["filePaths"].Any(p => File.Exists((string)p)), "the download is deleted");
         }
 
@@ -118,9 +119,12 @@ namespace Program.Tests
             await InsertLinks("4,5");
             Assert.Equal("Core Links.ocl", Names(mail));
 
-            // no policy: the links block is written, the marker removed
+            // no policy: the links block is written, the marker removed, a local attachment kept
+            var kept = Path.Combine(Path.GetTempPath(), "outlookcomposetests", "kept.txt");
+            File.WriteAllText(kept, "kept");
+            _host.Run(() => mail.Attachments.Add(kept));
             Assert.True(_host.Run(() => mail.SendMail()));
-            Assert.Equal("email-header-logo.png, email_core_icon_blue_60.png", Names(mail));
+            Assert.Equal("kept.txt, email-header-logo.png, email_core_icon_blue_60.png", Names(mail));
             Assert.Equal(new[] { "/share/view/3", "/share/view/4", "/share/view/5" },
                 mail.HTMLBody.Split(new[] { "href=\"" + HostSession.Companion }, StringSplitOptions.None).Skip(1).Select(s => s.Substring(0, s.IndexOf('"'))));
         }
@@ -181,6 +185,7 @@ namespace Program.Tests
             Assert.False(File.Exists(temp[0]));
 
             mail = Open("upload-b.txt").Item;
+            await InsertLinks("3");
             sent = null;
             _host.Ui.Post(() => sent = mail.SendMail());
             page = await _host.Dialog<UploadAndLinkPage>();
@@ -188,7 +193,9 @@ namespace Program.Tests
             _host.Run(() => { page.Close(); return 0; });
             await _host.Until(() => sent != null, "the send goes on");
             Assert.False(sent);
-            Assert.Equal("upload-b.txt", Names(mail));
+            // nothing is written or removed, not even for the links inserted before
+            Assert.Equal("Core Links.ocl, upload-b.txt", Names(mail));
+            Assert.DoesNotContain("coreLink", mail.HTMLBody);
         }
 
         [Fact]

@@ -102,6 +102,7 @@ namespace CoreOutlook
             // CreateSubKey creates the key if it is missing, so the key is never null here.
             var key = Registry.CurrentUser.CreateSubKey(@"Software\AlraVia\Core\Settings\Outlook");
             var keyvalue = key.GetValue("PromptForUploadAndLink");
+            key.Close();
             if (keyvalue != null)
             {
                 // The cast requires the value to be stored as a DWORD. Only 1 (prompt) and 2
@@ -128,7 +129,7 @@ namespace CoreOutlook
             {
                 if (fileName != null && fileName.Length > 0)
                 {
-                    m.Attachment attachment = _attachments.Add(fileName, m.OlAttachmentType.olEmbeddeditem);
+                    m.Attachment attachment = _attachments.Add(fileName, m.OlAttachmentType.olByValue);
                     // Tags files inserted from the service, so ProcessAttachmentsOnSend leaves
                     // them in place and does not offer to upload them.
                     attachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/string/{FFF40745-D92F-4C11-9E14-92701F001EB3}/AlraVia.Core",
@@ -229,7 +230,7 @@ namespace CoreOutlook
                         result = true;
                     }
                 }
-                catch (Exception) { }
+                catch (Exception) { _insertOpen = false; }
                 return result;
             }
             return false;
@@ -292,13 +293,13 @@ namespace CoreOutlook
                         result = true;
                     }
                 }
-                catch (Exception) { }
+                catch (Exception) { _insertOpen = false; }
                 return result;
             }
             return false;
         }
 
-        public async void ProcessAttachmentsOnSend()
+        public void ProcessAttachmentsOnSend()
         {
             {
                 CancelSend = false;
@@ -309,10 +310,10 @@ namespace CoreOutlook
                 {
                     if (IsLinksAttachment(attachment))
                     {
-                        // Attachments are marked for removal by the hash code of their interop
-                        // object. The removal loop below matches by the same hash, so both passes
-                        // must run on the same collection within this one call.
-                        attachmentsToRemove.Add(attachment.GetHashCode());
+                        // Attachments are marked for removal by their 1-based Index. The removal
+                        // loop below matches by the same Index; only the logos are added in
+                        // between, at the end, so the marked indexes still hold there.
+                        attachmentsToRemove.Add(attachment.Index);
                     }
                     else if (!IsCoreAttachment(attachment))
                     {
@@ -325,7 +326,6 @@ namespace CoreOutlook
                             // after the prompt. This holds only while nothing is added to or
                             // removed from the collection in between.
                             attachmentsToLink.Add(attachment.Index);
-                            attachmentsToRemove.Add(attachment.GetHashCode());
                         }
                     }
                 }
@@ -343,10 +343,8 @@ namespace CoreOutlook
                         }
                         else if (result == DialogResult.Cancel)
                         {
-                            // This cancel path sets CancelSend before any await in this method.
                             // CancelSend and every other result here can only be read as this
-                            // method's state; because the method is async void, a caller cannot
-                            // await it.
+                            // method's state, once the method has returned.
                             CancelSend = true;
                             return;
                         }
@@ -365,9 +363,9 @@ namespace CoreOutlook
                         {
                             m.Attachment att = _attachments[ndx];
                             string fileName = att.FileName;
-                            // The tick prefix keeps two attachments with the same file name from
+                            // The random prefix keeps two attachments with the same file name from
                             // overwriting each other in the temp folder.
-                            string path = Path.Combine(_tempPath, DateTime.Now.Ticks + "_" + att.FileName);
+                            string path = Path.Combine(_tempPath, Path.GetRandomFileName() + "_" + att.FileName);
 
                             try
                             {
@@ -378,6 +376,8 @@ namespace CoreOutlook
                                 // succeeds, so they stay parallel. The count index below relies on
                                 // this.
                                 idToFileName.Add(fileName);
+                                // Only an attachment whose copy is uploaded is replaced by its link.
+                                attachmentsToRemove.Add(ndx);
                             }
                             catch (Exception) { }
                         }
@@ -393,7 +393,9 @@ namespace CoreOutlook
 
                         if (attachmentInfos.Count > 0)
                         {
-                            var urls = await TorbeTix.Core.Instance().UploadAttachmentsWithUI(attachmentInfos, null, null);
+                            // The page is modal, so its result is there when the call returns; the
+                            // Send handler reads CancelSend only after this method.
+                            var urls = TorbeTix.Core.Instance().UploadAttachmentsWithUI(attachmentInfos, null, null).Result;
                             if (urls.Count > 0)
                             {
                                 foreach (string url in urls.Keys)
@@ -432,10 +434,10 @@ namespace CoreOutlook
                     }
                 }
 
-                // The link block and the removals run whenever the map has entries, including
-                // links added earlier through InsertLinkFromCORE when nothing was uploaded now.
-                // When the map is empty, no attachment is removed, even after a "No" answer.
-                if (_CoreLinksMap.Count > 0)
+                // The link block and the removals run whenever the map has entries and the send
+                // goes on, including links added earlier through InsertLinkFromCORE when nothing
+                // was uploaded now; then only the marker is removed.
+                if (!CancelSend && _CoreLinksMap.Count > 0)
                 {
                     InsertAsLink(_CoreLinksMap);
                     // Walks from the last index down to 1, because Outlook attachment indexes are
@@ -443,9 +445,7 @@ namespace CoreOutlook
                     // walk would skip the entry after each removal.
                     for (int ndx = _attachments.Count; ndx > 0; ndx--)
                     {
-                        m.Attachment attachment = _attachments[ndx];
-                        int hash = attachment.GetHashCode();
-                        if (attachmentsToRemove.Contains(hash))
+                        if (attachmentsToRemove.Contains(ndx))
                         {
                             _attachments.Remove(ndx);
                         }
