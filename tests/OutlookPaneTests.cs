@@ -241,6 +241,7 @@ namespace Program.Tests
             var attached = Shown();
             Assert.False(attached.Sent);
             Assert.Equal(new[] { "deck.pptx", "report.docx" }, attached.Attachments.Items.Select(a => a.FileName));
+            Assert.All(attached.Attachments.Items, a => Assert.Equal(Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, a.Type));
             // the downloaded copies are deleted once attached
             Assert.Empty(Directory.GetDirectories(Path.GetTempPath(), "trayapp-*").Except(temp).SelectMany(Directory.GetFiles));
 

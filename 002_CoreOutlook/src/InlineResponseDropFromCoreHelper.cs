@@ -140,7 +140,7 @@ namespace CoreOutlook
                 if (!string.IsNullOrEmpty(filename))
                 {
                     dynItem.Add(filename,
-                        Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem,
+                        Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue,
                         System.Reflection.Missing.Value,
                         System.Reflection.Missing.Value
                     );
@@ -177,7 +177,7 @@ namespace CoreOutlook
                     if (!string.IsNullOrEmpty(filename))
                     {
                         dynItem.Add(filename,
-                            Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem,
+                            Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue,
                             System.Reflection.Missing.Value,
                             System.Reflection.Missing.Value
                         );

@@ -245,7 +245,7 @@ namespace CoreOutlook
             foreach (String fileName in fileNames)
             {
                 if (fileName != null && fileName.Length > 0)
-                    attachments.Add(fileName, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem);
+                    attachments.Add(fileName, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue);
             }
 
             mail.Display();
@@ -264,6 +264,7 @@ namespace CoreOutlook
             // Change the cursor to the hourglass.
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 
+            bool shown = false;
             try
             {
                 string docString = string.Empty;
@@ -320,9 +321,9 @@ namespace CoreOutlook
                         foreach (string docId in urls.Keys)
                         {
                             // The dictionary key is written as the href and the value as the
-                            // visible text. Neither is HTML-encoded. An empty dictionary yields a
+                            // visible text, both HTML-encoded. An empty dictionary yields a
                             // mail with the template and no links.
-                            urlBuilder.AppendLine("<span><a class=\"coreLink\" href=\"" + docId + "\">" + urls[docId] + "</a></span><br/><br/>");
+                            urlBuilder.AppendLine("<span><a class=\"coreLink\" href=\"" + System.Net.WebUtility.HtmlEncode(docId) + "\">" + System.Net.WebUtility.HtmlEncode(urls[docId]) + "</a></span><br/><br/>");
                         }
 
                         // The filled template is placed before the existing HTMLBody, so any
@@ -340,6 +341,7 @@ namespace CoreOutlook
                             File.Delete(coreLogoFileName);
 
                         mail.Display();
+                        shown = true;
                     }
                 }
                 finally
@@ -355,7 +357,7 @@ namespace CoreOutlook
             // Change the cursor back to normal.
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 
-            return true;
+            return shown;
         }
 
         protected async Task<bool> ReplyToThisEmailAsync(string selectedObjs)
