@@ -77,6 +77,13 @@ namespace Program.Tests
                 return stored["documents"].Select(d => web.DownloadString(HostSession.Companion + "/api/v1/documents/" + d["id"] + "/contents")).ToArray();
         }
 
+        // A calendar item, which is no mail.
+        class AppointmentItem : Outlook.AppointmentItem
+        {
+            public string EntryID { get { return "1"; } }
+            public string MessageClass { get { return "IPM.Appointment"; } }
+        }
+
         [Fact]
         public async Task SaveSelection_UploadsEachSelectedMailAsAMsgNamedBySubject()
         {
@@ -97,6 +104,12 @@ namespace Program.Tests
                 Assert.Equal(new[] { "Q1 Q2 report.msg", "No Subject.msg" }, await Open("Microsoft.Outlook.Explorer", menu));
                 await Upload();
             }
+
+            // a save that fails on a calendar item leaves the next save free
+            var ribbon = _host.Ribbon("Microsoft.Outlook.Explorer");
+            Run(() => { _app.Explorer.Select(new[] { new AppointmentItem() }); ribbon.Click("CoreOutlookGroupMail-SaveToCore"); _app.Explorer.Select(mails); });
+            Assert.Equal(new[] { "Q1 Q2 report.msg", "No Subject.msg" }, await Open("Microsoft.Outlook.Explorer", "CoreOutlookGroupMail-SaveToCore"));
+            await Upload();
         }
 
         [Fact]
@@ -113,15 +126,18 @@ namespace Program.Tests
         public async Task SaveAttachments_UploadsTheSelectedAttachmentsAndDeletesTheirCopies()
         {
             var mail = Receive("Attached", "saved-a.txt", "saved-b.txt", "saved-c.txt");
-            Run(() => { _app.Explorer.Select(new[] { mail }); _app.Explorer.SelectAttachments(new[] { "saved-a.txt", "saved-c.txt" }); });
+            var twin = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "outlooksavetests", "twin")).FullName, "saved-b.txt");
+            File.WriteAllText(twin, "other saved-b.txt");
+            Run(() => { mail.Attachments.Add(twin); _app.Explorer.Select(new[] { mail }); _app.Explorer.SelectAttachments(new[] { "saved-a.txt", "saved-c.txt" }); });
 
             Assert.Equal(new[] { "saved-a.txt", "saved-c.txt" }, await Open("Microsoft.Outlook.Explorer", "ContextMenuAttachments-SaveToCore"));
             Assert.Equal(new[] { "local saved-a.txt", "local saved-c.txt" }, await Upload());
 
-            // the read window's button takes the attachments selected there
+            // the read window's button takes the attachments selected there; two of one name are saved apart
             Run(() => { mail.Display(); _app.OpenInspectors.Last().SelectAttachments(new[] { "saved-b.txt" }); });
-            Assert.Equal(new[] { "saved-b.txt" }, await Open("Microsoft.Outlook.Mail.Read", "CoreOutlookGroupRead-SaveAttachmentsToCore"));
-            Assert.Equal(new[] { "local saved-b.txt" }, await Upload());
+            Assert.Equal(new[] { "saved-b.txt", "saved-b.txt" }, await Open("Microsoft.Outlook.Mail.Read", "CoreOutlookGroupRead-SaveAttachmentsToCore"));
+            Assert.Equal(new[] { "local saved-b.txt", "other saved-b.txt" }, _files.Select(f => File.ReadAllText((string)f["FilePath"])));
+            await Upload();
         }
 
         // A window on a new calendar item, which has no EntryID until it is saved.

@@ -19,8 +19,8 @@ namespace CoreOutlook
             _Inspector = inspector;
         }
         /// <summary>
-        /// Async void: an exception after the await cannot reach the ribbon caller, and IsExecuting
-        /// stays true if anything throws before the end.
+        /// Async void: an exception cannot reach the ribbon caller, so it is dropped here and
+        /// IsExecuting is cleared, as the base class does.
         /// </summary>
         public async override void OnAction(IRibbonControl control)
         {
@@ -32,8 +32,8 @@ namespace CoreOutlook
                 List<string> tempFilePathList = new List<string>();
                 List<string> originalFileNameList = new List<string>();
 
-                // Saved attachments go straight into the shared temp folder under their own names,
-                // so two attachments with the same name overwrite each other there.
+                // Saved attachments go into the shared temp folder under their own names behind a
+                // random prefix, so two attachments with the same name do not overwrite each other.
                 string temp_dir = Path.GetTempPath(); // from environment tmp
 
                 Inspector inspector = null;
@@ -109,7 +109,7 @@ namespace CoreOutlook
                         string fn_original = attachment.FileName;
                         // GetFileName strips any directory part of the attachment name so the file
                         // lands in the temp folder.
-                        string file_path = Path.Combine(temp_dir, Path.GetFileName(fn_original));
+                        string file_path = Path.Combine(temp_dir, Path.GetRandomFileName() + "_" + Path.GetFileName(fn_original));
 
                         // Each attachment must be written to disk because the upload works from
                         // file paths and sizes.
@@ -168,7 +168,7 @@ namespace CoreOutlook
             }
             catch (Exception)
             {
-                throw;
+                IsExecuting = false;
             }
         }
 

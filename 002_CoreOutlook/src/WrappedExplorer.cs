@@ -187,6 +187,7 @@ namespace CoreOutlook
             // none, is overwritten with Show or Hide below.
             if (regSetting != null && regSetting.ToString() == "Stateless")
             {
+                paneKey.Close();
                 return;
             }
             else if (_taskPane.Visible)
@@ -197,6 +198,7 @@ namespace CoreOutlook
             {
                 paneKey.SetValue(@"COREPaneState", "Hide");
             }
+            paneKey.Close();
         }
 
         public void OnSelectionChange()
@@ -251,84 +253,90 @@ namespace CoreOutlook
             // most 204 characters.
             const int MAX_FILENAME_LEN = 200;
 
-            // Create MSG files based on requirement and check filenames for saving 
-            // so that the end user doesn't get an error message from the Save File dialog                         
-            string tempFolder = Path.GetTempPath();
-            // The loop variable is typed MailItem, so the cast is made per item; a selection
-            // holding a non-mail item would fail the cast rather than be skipped.
-            foreach (MailItem email in _Explorer.Selection)
+            try
             {
-                if (email != null)
+                // Create MSG files based on requirement and check filenames for saving 
+                // so that the end user doesn't get an error message from the Save File dialog                         
+                string tempFolder = Path.GetTempPath();
+                // The loop variable is typed MailItem, so the cast is made per item; a selection
+                // holding a non-mail item fails the cast rather than be skipped, and the finally
+                // below still frees the guard.
+                foreach (MailItem email in _Explorer.Selection)
                 {
-                    string filename = email.Subject;
-                    // A null or empty subject falls back to a shared "not available" name, so
-                    // every message still gets a display name.
-                    if (string.IsNullOrEmpty(filename))
+                    if (email != null)
                     {
-                        filename = SharedResources.GetString(StringID._NotAvailableContentName);
-                    }
-                    if (filename.Length > MAX_FILENAME_LEN)
-                    {
-                        filename = filename.Substring(0, MAX_FILENAME_LEN);
-                    }
-                    string messageName = filename + @".msg";
-                    char[] invalidChars = Path.GetInvalidFileNameChars();
-                    // Each invalid file name character becomes a space; for example "Re: Q1/Q2"
-                    // becomes "Re  Q1 Q2.msg". This name is shown to the user only; the file on
-                    // disk uses a random name.
-                    foreach (char c in invalidChars)
-                    {
-                        if (messageName.Contains(c))
-                            messageName = messageName.Replace(c, ' ');
-                    }
+                        string filename = email.Subject;
+                        // A null or empty subject falls back to a shared "not available" name, so
+                        // every message still gets a display name.
+                        if (string.IsNullOrEmpty(filename))
+                        {
+                            filename = SharedResources.GetString(StringID._NotAvailableContentName);
+                        }
+                        if (filename.Length > MAX_FILENAME_LEN)
+                        {
+                            filename = filename.Substring(0, MAX_FILENAME_LEN);
+                        }
+                        string messageName = filename + @".msg";
+                        char[] invalidChars = Path.GetInvalidFileNameChars();
+                        // Each invalid file name character becomes a space; for example "Re: Q1/Q2"
+                        // becomes "Re  Q1 Q2.msg". This name is shown to the user only; the file on
+                        // disk uses a random name.
+                        foreach (char c in invalidChars)
+                        {
+                            if (messageName.Contains(c))
+                                messageName = messageName.Replace(c, ' ');
+                        }
 
-                    // A random temp name avoids clashes between messages with the same subject and
-                    // keeps the subject out of the path.
-                    string tempName = Path.GetRandomFileName() + @".msg";
-                    string tempFile = Path.Combine(tempFolder, tempName);
-                    email.SaveAs(tempFile, OlSaveAsType.olMSGUnicode);
-                    tempFileList.Add(tempFile);
-                    tempFileNameList.Add(messageName);
+                        // A random temp name avoids clashes between messages with the same subject and
+                        // keeps the subject out of the path.
+                        string tempName = Path.GetRandomFileName() + @".msg";
+                        string tempFile = Path.Combine(tempFolder, tempName);
+                        email.SaveAs(tempFile, OlSaveAsType.olMSGUnicode);
+                        tempFileList.Add(tempFile);
+                        tempFileNameList.Add(messageName);
+                    }
+                }
+
+                // BCGD-1190: Bug: Wrong file size.  Build the SimpleFileInfo list here to override the file size calculation that happens on desktop.
+                List<SimpleFileInfo> fileInfoList = new List<SimpleFileInfo>();
+                // tempFileList and tempFileNameList are filled in step, so index j pairs each temp
+                // file with its display name.
+                int j = 0;
+                foreach (string tmpFile in tempFileList)
+                {
+                    // Size is taken from the saved .msg file itself rather than worked out later by
+                    // the upload step.
+                    long fileSize = new FileInfo(tmpFile).Length;
+                    fileInfoList.Add(new SimpleFileInfo()
+                    {
+                        FileName = tempFileNameList[j++],
+                        FilePath = tmpFile,
+                        Size = fileSize
+                    });
+                }
+
+                if (await CoreShared2013.TorbeTix.Core.Instance().UploadFilesWithUI(fileInfoList, this, null))
+                {
+                    retValue = true;
                 }
             }
-
-            // BCGD-1190: Bug: Wrong file size.  Build the SimpleFileInfo list here to override the file size calculation that happens on desktop.
-            List<SimpleFileInfo> fileInfoList = new List<SimpleFileInfo>();
-            // tempFileList and tempFileNameList are filled in step, so index j pairs each temp
-            // file with its display name.
-            int j = 0;
-            foreach (string tmpFile in tempFileList)
+            finally
             {
-                // Size is taken from the saved .msg file itself rather than worked out later by
-                // the upload step.
-                long fileSize = new FileInfo(tmpFile).Length;
-                fileInfoList.Add(new SimpleFileInfo()
+                // BCGD- 1124: Fix for not being able to save more than one mail item.  The save dialog was opening in different threads and locking up the upload, which happens in desktop.              
+                _saveOpen = false;
+
+                // Temp files are removed whether the upload succeeded, failed or threw; a failed
+                // delete is only traced, so the method still returns its result.
+                foreach (string tempFile in tempFileList)
                 {
-                    FileName = tempFileNameList[j++],
-                    FilePath = tmpFile,
-                    Size = fileSize
-                });
-            }
-
-            if (await CoreShared2013.TorbeTix.Core.Instance().UploadFilesWithUI(fileInfoList, this, null))
-            {
-                retValue = true;
-            }
-
-            // BCGD- 1124: Fix for not being able to save more than one mail item.  The save dialog was opening in different threads and locking up the upload, which happens in desktop.              
-            _saveOpen = false;
-
-            // Temp files are removed whether or not the upload succeeded; a failed delete is only
-            // traced, so the method still returns its result.
-            foreach (string tempFile in tempFileList)
-            {
-                if (File.Exists(tempFile))
-                {
-                    try { File.Delete(tempFile); }
-                    catch (System.Exception ex)
+                    if (File.Exists(tempFile))
                     {
-                        System.Diagnostics.Trace.WriteLine(ex.Message);
-                        System.Diagnostics.Trace.WriteLine(@"Deletion of temporary msg file failed: " + tempFile);
+                        try { File.Delete(tempFile); }
+                        catch (System.Exception ex)
+                        {
+                            System.Diagnostics.Trace.WriteLine(ex.Message);
+                            System.Diagnostics.Trace.WriteLine(@"Deletion of temporary msg file failed: " + tempFile);
+                        }
                     }
                 }
             }

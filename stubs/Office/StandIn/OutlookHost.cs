@@ -230,11 +230,11 @@ namespace OfficeStandIn
             Events.Raise("Explorer.Activate", Activate);
         }
 
-        public void Select(IEnumerable<MailItem> mails)
+        public void Select(IEnumerable<object> items)
         {
             SetActive();
             Selection.Items.Clear();
-            Selection.Items.AddRange(mails);
+            Selection.Items.AddRange(items);
             AttachmentSelection.Items.Clear();
             Events.Raise("Explorer.SelectionChange", SelectionChange);
         }
@@ -253,7 +253,7 @@ namespace OfficeStandIn
         /// </summary>
         public void SelectAttachments(IEnumerable<string> names)
         {
-            var mail = Selection.Items.FirstOrDefault();
+            var mail = Selection.Items.FirstOrDefault() as MailItem;
             AttachmentSelection.Items.Clear();
             if (mail != null)
                 AttachmentSelection.Items.AddRange(mail.Attachments.Named(names));
@@ -310,9 +310,12 @@ namespace OfficeStandIn
         }
     }
 
+    /// <summary>
+    /// The selected items: mails, or any other item of the folder's views (a calendar item).
+    /// </summary>
     public class ItemSelection : Outlook.Selection
     {
-        public readonly List<MailItem> Items = new List<MailItem>();
+        public readonly List<object> Items = new List<object>();
         public int Count { get { return Items.Count; } }
         public IEnumerator GetEnumerator() { return Items.ToArray().GetEnumerator(); }
     }
