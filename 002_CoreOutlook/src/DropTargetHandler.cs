@@ -261,7 +261,8 @@ namespace CoreOutlook
                 System.Windows.Forms.MessageBox.Show("changed!!");
                 System.Console.WriteLine("changed!!!!");
             }
-            System.Console.WriteLine("no change");
+            else
+                System.Console.WriteLine("no change");
         }
 
         public bool DoRegisterDropTarget(IntPtr hWnd)
@@ -280,6 +281,9 @@ namespace CoreOutlook
                     return true;
                 }
             }
+            // A target still held for another window is given back to that window first.
+            if (_OriginalDropTargetInterface != null)
+                UnRegisterDropHandler();
             // OLE keeps the registered IDropTarget pointer in this window property; wrapping it
             // lets calls be forwarded to the original handler.
             IntPtr handle = Win32.GetProp(hWnd, "OleDropTargetInterface");
@@ -494,6 +498,8 @@ namespace CoreOutlook
                 // get a pointer to the text
                 IntPtr hMem = Win32.GlobalLock(dropHandle);
                 string result = System.Runtime.InteropServices.Marshal.PtrToStringAuto(hMem);
+                Win32.GlobalUnlock(dropHandle);
+                Win32.ReleaseStgMedium(ref ssm);
                 return result;
 
             }

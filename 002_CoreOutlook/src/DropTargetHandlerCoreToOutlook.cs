@@ -55,8 +55,8 @@ namespace CoreOutlook
                 if (files!=null && files.Count>0)
                 {
                     FileDropedFromFileSystem?.Invoke(this, new DropEventFileListArgs(files));
+                    handled = true;
                 }
-                handled = true;
             }
 
             Type type = this.GetType();

@@ -27,6 +27,9 @@ namespace CoreOutlook
             }
             else
             {
+                // A drop ends a drag without DragLeave, so a flag left by a dropped link is
+                // cleared here.
+                _enable = false;
                 return base.DragEnter(pDataObj, grfKeyState, pt, ref pdwEffect);
             }
             return result;
@@ -50,8 +53,8 @@ namespace CoreOutlook
         {
             if (_enable)
             {
-                // Cleared on leave so the next drag is checked again; after a drop the flag stays
-                // set until the next DragLeave.
+                // Cleared on leave so the next drag is checked again; after a drop the next
+                // DragEnter decides it afresh.
                 _enable = false;
                 return 0;
             }

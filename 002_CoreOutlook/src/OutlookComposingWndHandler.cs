@@ -206,10 +206,10 @@ namespace CoreOutlook
 
             if (this._OriginalDropTargetInterface != null)
             {
-                // Only a copy of pdwEffect goes to the original target, so the effect it picks is
-                // not passed back and pdwEffect keeps its incoming value.
+                // The effect the original target picks is passed back to the source.
                 DragDropEffects effect = pdwEffect;
                 retVal = this._OriginalDropTargetInterface.DragDrop(pDataObj, grfKeyState, pt, ref effect);
+                pdwEffect = effect;
             }
 
             return retVal;
