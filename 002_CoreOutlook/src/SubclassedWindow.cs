@@ -20,10 +20,9 @@ namespace CoreOutlook
         /// </summary>
         private Win32WndProc _MyWndProc;
         /// <summary>
-        /// Keeps every instance reachable by its hash code, so the finalizer cannot run while it is
-        /// registered. Add throws if two live instances share a hash code.
+        /// Keeps every instance reachable, so the finalizer cannot run while it is registered.
         /// </summary>
-        private static Dictionary<int, SubclassedWindow> s_activeObjects = new Dictionary<int, SubclassedWindow>();
+        private static HashSet<SubclassedWindow> s_activeObjects = new HashSet<SubclassedWindow>();
 
         //events fired whenever the corresponding messages are encountered
         public event EventHandler<WindowMessageEventArgs> MoveEvent;
@@ -66,7 +65,7 @@ namespace CoreOutlook
         {
             using (var _ = new MethodTracer())
             {
-                s_activeObjects.Add(GetHashCode(), this);
+                s_activeObjects.Add(this);
             }
         }
 
@@ -74,14 +73,15 @@ namespace CoreOutlook
         {
             using (var _ = new MethodTracer())
             {
-                s_activeObjects.Add(GetHashCode(), this);
+                s_activeObjects.Add(this);
                 Subclass(hWindow);
             }
         }
 
         /// <summary>
-        /// Only runs after the instance is removed from s_activeObjects, which happens on
-        /// Unsubclass or WM_DESTROY.
+        /// Could only run after the instance is removed from s_activeObjects, which happens on
+        /// Unsubclass or WM_DESTROY; both suppress it, so it never touches a restored or destroyed
+        /// window.
         /// </summary>
         ~SubclassedWindow()
         {
@@ -131,7 +131,8 @@ namespace CoreOutlook
                 _MyWndProc = null;
                 // Removing the registration lets the instance be collected once no other
                 // references remain.
-                s_activeObjects.Remove(GetHashCode());
+                s_activeObjects.Remove(this);
+                GC.SuppressFinalize(this);
             }
         }
 
@@ -200,8 +201,10 @@ namespace CoreOutlook
                     break;
 				case Win32.WM.DESTROY:
                     // Unregisters only; the procedure is not restored here, and WM_DESTROY itself
-                    // is still forwarded to the old procedure below.
-                    s_activeObjects.Remove(GetHashCode());
+                    // is still forwarded to the old procedure below. The handle dies with the
+                    // window, so the finalizer must not restore it later.
+                    s_activeObjects.Remove(this);
+                    GC.SuppressFinalize(this);
                     break;
             }
             if (!args.Handled)

@@ -200,6 +200,8 @@ namespace CoreOutlook
         private void webBrowserCtrl_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
             HtmlDocument doc = webBrowserCtrl.Document;
+            // A new document holds none of the injected scripts, so they are injected again.
+            _bJSinjected = false;
 
             doc.Click += new HtmlElementEventHandler(doc_Click);
           
@@ -248,6 +250,7 @@ namespace CoreOutlook
             {
                 _dropTargetHandler.UnRegisterDropHandler();
                 ((DropTargetHandlerWebBrowser)_dropTargetHandler).FilesDropped -= TaskPaneUserControl_FilesDropped;
+                ((DropTargetHandlerWebBrowser)_dropTargetHandler).DragFromOutlook -= TaskPaneUserControl_DragFromOutlook;
                 _dropTargetHandler = null;
             }
         }
@@ -384,6 +387,10 @@ namespace CoreOutlook
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                UnRegisterDropHandler();
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
