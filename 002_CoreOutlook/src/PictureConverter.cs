@@ -24,8 +24,10 @@ namespace CoreOutlook
 
         public static stdole.IPictureDisp IconToPictureDisp(System.Drawing.Icon icon)
         {
-            // Icons go through a Bitmap first because the conversion takes an Image.
-            return ImageToPictureDisp(icon.ToBitmap()); ;
+            // Icons go through a Bitmap first because the conversion takes an Image; the picture
+            // holds its own copy, so the Bitmap is disposed.
+            using (Bitmap bitmap = icon.ToBitmap())
+                return ImageToPictureDisp(bitmap);
         }
 
         public static System.Drawing.Image PictureDispToImage(stdole.IPictureDisp picture)

@@ -36,11 +36,17 @@ namespace CoreOutlook
 
                     // A unique temp file avoids clashes between messages that share a subject.
                     string path = Path.GetTempFileName();
-                    msg.SaveAs(path);
-                    byte[] buff = await ReadFileFromFS(path);
-                    // Deleted right after reading; an exception while reading leaves the file on
-                    // disk.
-                    File.Delete(path);
+                    byte[] buff;
+                    try
+                    {
+                        msg.SaveAs(path);
+                        buff = await ReadFileFromFS(path);
+                    }
+                    finally
+                    {
+                        // Deleted right after reading, or when saving or reading fails.
+                        File.Delete(path);
+                    }
 
                     string base64 = Convert.ToBase64String(buff);
                     snd(msg.Subject + ".msg", base64);

@@ -75,6 +75,7 @@ namespace CoreOutlook
                     }
                     catch { }
                 }
+                rkFilters.Close();
             }
             return filter;
         }
