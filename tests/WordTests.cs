@@ -101,11 +101,10 @@ namespace Program.Tests
             Assert.True(File.Exists(_app.Active.FullName));
         }
 
-        async Task SaveThroughThePage(string buttonId, string name)
+        async Task SaveThroughThePage(string name)
         {
-            _host.Click(_ribbon, buttonId);
             var page = await _host.Dialog<SavePage>();
-            var saveOption = await HostSession.Request("/stub/save?name=" + name + "&parentId=2&overwrite=1", "");
+            var saveOption = await HostSession.Request("/stub/save?name=" + Uri.EscapeDataString(name) + "&parentId=2&overwrite=1", "");
             _host.Run(() => { ((PageCallback)_host.Page(page)).ResponseSuccess(saveOption.ToString()); return 0; });
             await _host.Until(() => _app.Active != null && _app.Active.FullName.EndsWith("\\" + name), "the saved document was not reopened from the cache");
         }
@@ -115,16 +114,26 @@ namespace Program.Tests
         {
             var local = LocalFile("minutes.docx");
             Open(local);
-            await SaveThroughThePage("btnSaveToCore", "minutes.docx");
+            _host.Click(_ribbon, "btnSaveToCore");
+            await SaveThroughThePage("minutes.docx");
             Assert.Equal(Home + "/.otcoresettings\\1001\\" + await HostSession.DocumentId("minutes.docx") + "\\minutes.docx", _app.Active.FullName);
             Assert.Equal("local minutes.docx", File.ReadAllText(_app.Active.FullName));
             Assert.True(File.Exists(local));
 
             _host.Run(() => _app.Documents.Add());
             var tempBefore = Directory.GetFiles(Path.GetTempPath(), "*.docx").Length;
-            await SaveThroughThePage("btnSaveToCoreBS", "Memo.docx");
+            _host.Click(_ribbon, "btnSaveToCoreBS");
+            await SaveThroughThePage("Memo.docx");
             Assert.Contains("\\" + await HostSession.DocumentId("Memo.docx") + "\\Memo.docx", _app.Active.FullName);
             Assert.Equal(tempBefore, Directory.GetFiles(Path.GetTempPath(), "*.docx").Length);
+
+            // the add-in's save reports the save; the page's name check finds a name with query characters
+            Open(LocalFile("agenda.docx"));
+            var saved = new TaskCompletionSource<bool>();
+            _host.Ui.Post(async () => saved.SetResult(await ((ThisAddIn)_host.Loader.AddIn).SaveDocumentToCore()));
+            await SaveThroughThePage("R&D #2 agenda.docx");
+            Assert.True(await saved.Task);
+            Assert.False(_host.Run(() => new SavePageCallback(null).UploadCheck("2", "R&D #2 agenda.docx")));
 
             var cached = _app.Active.FullName;
             File.SetLastWriteTimeUtc(cached, new DateTime(2000, 1, 1));

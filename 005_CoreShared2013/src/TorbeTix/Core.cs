@@ -550,7 +550,7 @@ namespace CoreShared2013.TorbeTix
         }
 
         /// <summary>
-        /// The result stays false on every path, including when the dialog closes with OK.
+        /// True when the dialog closes with OK; false when it is cancelled or fails.
         /// </summary>
         public async Task<bool> SaveFile(IAppIntOperations appInt, string displayFileName, string fileExt, IWin32Window parentWnd = null, Object metaData = null)
         {
@@ -578,6 +578,7 @@ namespace CoreShared2013.TorbeTix
 
                 if (dr == DialogResult.OK)
                 {
+                    bSucc = true;
                     Logger.Info("TorbeTix> SaveFile OK");
                 }
                 else

@@ -527,7 +527,7 @@ namespace CoreShared2013.TorbeTix
 
             //
             // call ovverride method
-            uri = Core.Instance().Config.ServerUrl + "/api/v1/folders/" + parentId + "/children?fileName=" + fileName;
+            uri = Core.Instance().Config.ServerUrl + "/api/v1/folders/" + parentId + "/children?fileName=" + Uri.EscapeDataString(fileName);
             ret = await FindDocByNameAsync(uri, CancellationToken.None);
             
             return ret;
@@ -557,8 +557,9 @@ namespace CoreShared2013.TorbeTix
             try
             {
                 httpClient.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; WOW64; Trident/6.0)");
-                httpClient.DefaultRequestHeaders.Add("Authorization", tcdAuthorization);
-                httpClient.DefaultRequestHeaders.Add("ot-client", OTClientId );
+                // A header without a value (no session token) is sent empty rather than refused.
+                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", tcdAuthorization);
+                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("ot-client", OTClientId );
 
                 //
                 // build request to engine branch
