@@ -158,6 +158,8 @@ namespace Program.Tests
                 { Companion + "/share/view/" + docs[0]["id"], "budget.xlsx" },
                 { Companion + "/share/view/" + docs[1]["id"], "picture.png" },
             }, links);
+            // a selection the request cannot be built from ends the call instead of leaving it waiting
+            await Assert.ThrowsAsync<ArgumentException>(() => Within(Task.Run(() => Core.Instance().GetLinkURLsAsync(DocInfoList(docs.Concat(docs)))), 10));
         }
 
         [Fact]

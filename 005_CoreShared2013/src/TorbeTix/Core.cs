@@ -522,10 +522,14 @@ namespace CoreShared2013.TorbeTix
                 return pathList;
 
             var fileDownloader = new TrayAppFilesDownloader();
-            pathList = await fileDownloader.DownloadAsync(docInfoList);
-            // Dispose is not reached if DownloadAsync throws, because it is not inside a finally
-            // block.
-            fileDownloader.Dispose();
+            try
+            {
+                pathList = await fileDownloader.DownloadAsync(docInfoList);
+            }
+            finally
+            {
+                fileDownloader.Dispose();
+            }
 
             return pathList;
         }
@@ -543,8 +547,14 @@ namespace CoreShared2013.TorbeTix
 
             pathList = new Dictionary<string, string>();
             var fileDownloader = new TrayAppFilesDownloader();
-            pathList = await fileDownloader.GetLinksAsync(docInfoList);
-            fileDownloader.Dispose();
+            try
+            {
+                pathList = await fileDownloader.GetLinksAsync(docInfoList);
+            }
+            finally
+            {
+                fileDownloader.Dispose();
+            }
 
             return pathList;
         }

@@ -86,9 +86,8 @@ namespace CoreShared2013.TorbeTix
 
             if (m_tcs != null)
             {
-                // A second reply would call SetResult again on an already completed source and
-                // throw.
-                m_tcs.SetResult(filePaths);
+                // A second reply finds the source already completed and is ignored.
+                m_tcs.TrySetResult(filePaths);
             }
 
         }
@@ -121,9 +120,11 @@ namespace CoreShared2013.TorbeTix
 
                 this.Emit("DoGetShareLinks", jData);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                // Nothing was requested, so no reply will complete the links task.
+                if (m_tcsMap != null)
+                    m_tcsMap.TrySetException(e);
             }
         }
 
@@ -156,7 +157,7 @@ namespace CoreShared2013.TorbeTix
 
             if (m_tcsMap != null)
             {
-                m_tcsMap.SetResult(map);
+                m_tcsMap.TrySetResult(map);
             }
         }
     }
