@@ -115,6 +115,25 @@ namespace Program.Tests
         }
 
         [Fact]
+        public async Task CheckToken_RefreshesTheTokenAndTheSessionStillTakesTheUser()
+        {
+            var session = await Session();
+            session.Session = JObject.Parse("{ token: 'Bearer old', clientId: 'c', user: '{\"id\":1001}' }");
+            try
+            {
+                Assert.True(await Within(session.CheckToken()));
+                Assert.StartsWith("Bearer stand-in-1001-", session.GetToken());
+                session.UpdateUser("{\"id\":1001,\"name\":\"B\"}");
+                Assert.Equal("{\"id\":1001,\"name\":\"B\"}", session.GetUser());
+            }
+            finally
+            {
+                session.Session = null;
+                session.UpdateToken(null);
+            }
+        }
+
+        [Fact]
         public async Task Config_TakesThePageUrlsFromTheCompanion()
         {
             await Session();

@@ -228,6 +228,29 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void LoginPageBridge_CountsOnlyASessionAsALogin()
+        {
+            using (var window = new BrowserWindow())
+            {
+                var bridge = new LoginPageBridge(window.Browser);
+
+                // the page reports a failed login or a logout without a session
+                ((PageCallback)bridge.ObjectForScripting).ResponseSuccess("null");
+
+                Assert.False(window.SuccessCallBack);
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TrapAppServiceBase_TriesAFailedSetupAgain()
+        {
+            var service = new TrapAppServiceBase(null);
+
+            Assert.False(await service.InitAsyn());
+            Assert.False(await service.InitAsyn());
+        }
+
+        [Fact]
         public void ClientSignature_IsBase64OfOneRsaBlock()
         {
             var first = Core.getClientSignature("officeApp");

@@ -45,10 +45,10 @@ namespace CoreShared2013.BrowserUI
 
             Core.Instance().SessionService.Session = sessionObject;
 
-            // The window is closed even when no session was built.
+            // The window is closed even when no session was built; only a session counts as a login.
             if ( BrowserWindow != null && _closeWindowAfterLogin )
             {
-                BrowserWindow.SuccessCallBack = true;
+                BrowserWindow.SuccessCallBack = sessionObject != null;
                 BrowserWindow.Close();
             }
             

@@ -1,6 +1,7 @@
 using CoreShared2013.BrowserUI;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,6 +93,11 @@ namespace CoreShared2013.TorbeTix
                         try
                         {
                             client.DefaultRequestHeaders.Referrer = new Uri("http://localhost:51617/portal/");
+                            // The answer of an earlier attempt is released before it is replaced.
+                            if (response != null)
+                            {
+                                response.Dispose();
+                            }
                             response = await client.PostAsync(domain, new StringContent(""));
                         }
                         catch (HttpRequestException e)
@@ -132,7 +138,8 @@ namespace CoreShared2013.TorbeTix
                 }
                 finally
                 {
-                    // Only the response held after the loop is disposed here.
+                    // The response held after the loop is disposed here; earlier ones were released
+                    // as they were replaced.
                     if (response != null)
                     {
                         response.Dispose();
@@ -168,6 +175,10 @@ namespace CoreShared2013.TorbeTix
                         bool isEx = false;
                         try
                         {
+                            if (response != null)
+                            {
+                                response.Dispose();
+                            }
                             response = await client.GetAsync(domain);
                         }
                         catch (HttpRequestException e)
@@ -222,9 +233,12 @@ namespace CoreShared2013.TorbeTix
             {
                 _sessionJson = value;
                 // This expects the value's user member to hold JSON text, as OnInitAsyn prepares
-                // it. A missing user member throws at runtime.
-                var user = JsonConvert.DeserializeObject(_sessionJson.user.ToString());
-                var userId = user.id;
+                // it. A missing user member throws at runtime; null clears the session.
+                if (_sessionJson != null)
+                {
+                    var user = JsonConvert.DeserializeObject(_sessionJson.user.ToString());
+                    var userId = user.id;
+                }
             }
         }
 
@@ -274,6 +288,7 @@ namespace CoreShared2013.TorbeTix
             if (token == null)
             {
                 // no valid session i.e. token, logout
+                client.Dispose();
                 return false;
             }
             client.DefaultRequestHeaders.Add("Authorization", token);
@@ -283,6 +298,7 @@ namespace CoreShared2013.TorbeTix
 
             client.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; WOW64; Trident/6.0)");
 
+            using (client)
             using(var response = await client.GetAsync(domain))
             {
                 // On 200 the server must send an authorization header, because GetValues throws
@@ -329,9 +345,10 @@ namespace CoreShared2013.TorbeTix
         {
             if (_sessionJson != null)
             {
-                // The session is rebuilt as a new object with exactly these seven members. Any
-                // other member of the previous session object is dropped.
-                _sessionJson = new
+                // The session is rebuilt as a new JSON object with exactly these seven members,
+                // which UpdateUser can still set. Any other member of the previous session object
+                // is dropped.
+                _sessionJson = JObject.FromObject(new
                 {
                     rootId = _sessionJson.rootId,
                     clientId = _sessionJson.clientId,
@@ -340,7 +357,7 @@ namespace CoreShared2013.TorbeTix
                     sessionId = _sessionJson.sessionId,
                     userId = _sessionJson.userId,
                     user = _sessionJson.user,
-                };
+                });
             }
 
             // _token is kept in step so that it still holds the latest value if the session object
@@ -423,7 +440,7 @@ namespace CoreShared2013.TorbeTix
             {
                 // As in UpdateToken, the session object is replaced by one with the same seven
                 // members, carrying only the new clientId.
-                _sessionJson = new
+                _sessionJson = JObject.FromObject(new
                 {
                     rootId = _sessionJson.rootId,
                     clientId = clientIdNew,
@@ -432,7 +449,7 @@ namespace CoreShared2013.TorbeTix
                     sessionId = _sessionJson.sessionId,
                     userId = _sessionJson.userId,
                     user = _sessionJson.user,
-                };
+                });
             }
 
             // The plain field is always set, so the id is kept even when no session object exists.

@@ -25,9 +25,8 @@ namespace CoreShared2013.TorbeTix
                 return true;
             }
             var bolRet = await OnInitAsyn();
-            // Set even when setup returns false, so failed setup is never retried and later calls
-            // report true.
-            this._bInit = true;
+            // Set only when setup succeeds, so a failed setup is tried again on the next call.
+            this._bInit = bolRet;
             return bolRet;
         }
 
