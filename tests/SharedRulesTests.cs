@@ -214,13 +214,16 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void PageBridge_IsRightTargetOnlyUnderItsPage()
+        public void PageBridge_IsRightTargetOnlyUnderItsPageAndSetsUpOncePerPage()
         {
             var bridge = new PageBridge(new System.Windows.Forms.WebBrowser()) { PageURI = "http://localhost:51617/portal/" };
 
+            bridge.SetUpBridge("http://localhost:51617/portal/#/files?mode=0");
+            Assert.True(bridge.HasBridge());
             Assert.True(bridge.IsRightTarget("http://localhost:51617/portal/#/files?mode=0"));
             Assert.True(bridge.IsRightTarget("http://LOCALHOST:51617/portal/tags/"));
             Assert.False(bridge.IsRightTarget("http://localhost:51617/signin/"));
+            Assert.False(bridge.HasBridge());
             Assert.False(bridge.IsRightTarget("http://localhost:8080/portal/"));
             Assert.False(bridge.IsRightTarget("about:blank"));
             bridge.PageURI = null;

@@ -90,6 +90,7 @@ namespace CoreShared2013.BrowserUI
                 InjectJavascriptHelper(_browser, script);
 
             OnSetUpBridge();
+            _bridgIplace = true;
         }
 
         protected virtual void OnSetUpBridge()
