@@ -182,6 +182,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public async Task PostFileAsync_StoresTheFileAndLetsItGo()
+        {
+            await Session();
+            var path = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "posted.txt");
+            File.WriteAllText(path, "posted");
+
+            // dynamic, as the test project does not reference System.Net.Http
+            dynamic documents = Core.Instance().DocService;
+            using (var response = (IDisposable)await documents.PostFileAsync(path, "{ saveFileName: 'posted.txt', node: { node: { id: '2' } }, overwriteFlag: true }"))
+                Assert.Equal(HttpStatusCode.OK, ((dynamic)response).StatusCode);
+
+            Assert.Equal(2, (int)(await Documents("posted.txt"))[0]["parentId"]);
+            File.WriteAllText(path, "changed after the upload");
+        }
+
+        [Fact]
         public async Task OpenFile_ReturnsTheDocumentChosenInThePage()
         {
             await Session();

@@ -126,10 +126,11 @@ namespace CoreShared2013.TorbeTix
             WebClient webClient;
 
             // Document details are fetched first because the saved file name comes from their
-            // "name" field; a failed info request returns null and no download is tried.
+            // "name" field; a failed info request, or details without a name, return null and no
+            // download is tried.
             result = await GetDocumentInfo(docIDApi);
             fileName = null;
-            if (result == null)
+            if (result == null || result.name == null)
             {
                 return null;
             }
@@ -142,8 +143,7 @@ namespace CoreShared2013.TorbeTix
             invalid = System.IO.Path.GetInvalidFileNameChars();
             foreach (char invalidChar in invalid)
             {
-                // Each invalid character becomes a space, so "a/b.docx" is saved as "a b.docx"; a
-                // null name (result.name missing) makes this call throw.
+                // Each invalid character becomes a space, so "a/b.docx" is saved as "a b.docx".
                 if (fileName.Contains(invalidChar))
                 {
                     fileName = fileName.Replace(invalidChar, ' ');
@@ -219,8 +219,8 @@ namespace CoreShared2013.TorbeTix
         {
             SessionService sessionService;
             string token, OTClientId, saveFileName, parentId;
-            MultipartFormDataContent content;
-            HttpClient httpClient;
+            MultipartFormDataContent content = null;
+            HttpClient httpClient = null;
             HttpResponseMessage response;
             bool conflictInfo;
 
@@ -230,11 +230,12 @@ namespace CoreShared2013.TorbeTix
 
                 httpClient = new HttpClient();
 
+                // A header without a value (no session token) is sent empty rather than refused.
                 token = sessionService.GetToken();
-                httpClient.DefaultRequestHeaders.Add("Authorization", token);
+                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", token);
 
                 OTClientId = sessionService.GetOTClientID();
-                httpClient.DefaultRequestHeaders.Add("ot-client", OTClientId);
+                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("ot-client", OTClientId);
 
                 httpClient.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; WOW64; Trident/6.0)");
 
@@ -287,6 +288,12 @@ namespace CoreShared2013.TorbeTix
             catch(Exception ex)
             {
                 throw;
+            }
+            finally
+            {
+                // release the content, with the file it reads, and the client
+                if (content != null) content.Dispose();
+                if (httpClient != null) httpClient.Dispose();
             }
         }
 
@@ -434,7 +441,7 @@ namespace CoreShared2013.TorbeTix
             HttpResponseMessage response;
             HttpStatusCode status;
             HttpRequestMessage request;
-            HttpClient httpClient;
+            HttpClient httpClient = null;
             string responseMessage;
 
             status = HttpStatusCode.Unused;
@@ -507,8 +514,9 @@ namespace CoreShared2013.TorbeTix
             }
             finally
             {
-                // release the content
+                // release the content and the client
                 if (content != null) content.Dispose();
+                if (httpClient != null) httpClient.Dispose();
             }
             return status;
         }
