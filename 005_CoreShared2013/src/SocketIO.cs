@@ -31,12 +31,11 @@ namespace CoreShared2013
             _serverUrl = serverUrlString;
             _channelName = channelName;
 
-            // Start runs before the ready task is created, so a connect or error event raised
-            // during Start would reach SocketConnect or SocketError while the task field is still
-            // null.
-            Start(serverUrlString, channelName);
-
+            // The ready task is created before Start, so a connect or error event raised on the
+            // socket's thread at once finds it.
             _tcsSocketReady = new TaskCompletionSource<bool>();
+
+            Start(serverUrlString, channelName);
         }
 
         ~SocketIO()

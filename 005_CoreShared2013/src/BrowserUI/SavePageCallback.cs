@@ -41,7 +41,7 @@ namespace CoreShared2013.BrowserUI
 
                 // Pumps UI messages while polling every 10 ms, because the script call must return
                 // synchronously and the form must stay responsive.
-                while (t.Status != TaskStatus.RanToCompletion && t.Status != TaskStatus.Faulted)
+                while (!t.IsCompleted)
                 {
                     Application.DoEvents();
                     Thread.Sleep(10);

@@ -26,16 +26,15 @@ namespace CoreShared2013.BrowserUI
             {
                 var task = Core.Instance().DocService.FindDocByNameAsync(parentID as string, fileName as string);
 
-                // Pumps window messages while polling every 10 ms so the UI stays responsive; a
-                // cancelled task never leaves this loop.
-                while (task.Status != TaskStatus.RanToCompletion &&
-                    task.Status != TaskStatus.Faulted)
+                // Pumps window messages while polling every 10 ms so the UI stays responsive,
+                // until the task has completed, faulted or been cancelled.
+                while (!task.IsCompleted)
                 {
                     Application.DoEvents();
                     Thread.Sleep(10);
                 }
 
-                // A faulted task throws on Result, which the catch turns into true.
+                // A faulted or cancelled task throws on Result, which the catch turns into true.
                 if (task.Result == HttpStatusCode.NotFound)
                 {
                     bRes = true;
