@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -11,6 +12,7 @@ using CoreShared2013.BrowserUI;
 using CoreShared2013.TorbeTix;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using OfficeStandIn;
 using Xunit;
 
 namespace Program.Tests
@@ -48,10 +50,21 @@ namespace Program.Tests
                 new { id = (string)d["id"], name = (string)d["name"], isEmail = false, isFolder = false })));
         }
 
-        // Queues the statuses the next session checks / logins answer; gives back what was still queued.
-        static async Task<JObject> SessionAnswers(string check = "", string login = "")
+        // Queues the statuses the next session checks / logins / server address requests answer;
+        // gives back what was still queued.
+        static async Task<JObject> SessionAnswers(string check = "", string login = "", string serverUrl = "")
         {
-            return await Post("/stub/session?check=" + check + "&login=" + login);
+            return await Post("/stub/session?check=" + check + "&login=" + login + "&serverUrl=" + serverUrl);
+        }
+
+        static async Task Until(Func<Task<bool>> condition, string what)
+        {
+            var deadline = DateTime.Now.AddSeconds(20);
+            while (!await condition())
+            {
+                Assert.True(DateTime.Now < deadline, what);
+                await Task.Delay(100);
+            }
         }
 
         static async Task<SessionService> Session()
@@ -145,6 +158,77 @@ namespace Program.Tests
             Assert.Equal(Companion + "/signin/", config.LoginURI);
             Assert.Equal(Companion + "/portal/", config.OpenFileUrl);
             Assert.Equal(Companion + "/portal/", config.SaveFileUrl);
+
+            // a companion without its server address yet is asked again, leaving the caller's thread free meanwhile
+            try
+            {
+                using (var ui = new UiThread())
+                {
+                    // once first, so that what runs only once in a process is not measured
+                    await SessionAnswers(serverUrl: "503");
+                    await ui.Invoke(() => new CoreShared2013.TorbeTix.Config().InitAsyn(Core.Instance().TrayApp));
+                    await SessionAnswers(serverUrl: "503,503");
+                    var fresh = new CoreShared2013.TorbeTix.Config();
+                    var init = ui.Invoke(() => fresh.InitAsyn(Core.Instance().TrayApp));
+                    var longest = TimeSpan.Zero;
+                    while (!init.IsCompleted)
+                    {
+                        var asked = DateTime.Now;
+                        ui.Invoke(() => 0);
+                        longest = DateTime.Now - asked > longest ? DateTime.Now - asked : longest;
+                        await Task.Delay(20);
+                    }
+                    Assert.True(longest < TimeSpan.FromMilliseconds(250), "the caller's thread was held " + longest);
+                    Assert.Equal(Companion + "/portal/", fresh.LandingPageUrl);
+                }
+            }
+            finally
+            {
+                await SessionAnswers();
+            }
+        }
+
+        [Fact]
+        public async Task TrayAppExitEvent_ReachesOnlyTheHandlersStillHooked()
+        {
+            await Session();
+            var companion = Process.GetProcessesByName(TrayAppServices.TrayAppProcessName)[0].MainModule.FileName;
+            int hookedCalls = 0, unhookedCalls = 0;
+            EventHandler hooked = (s, e) => hookedCalls++;
+            EventHandler unhooked = (s, e) => unhookedCalls++;
+            // a second companion process, which ends soon
+            var second = Process.Start(companion, "-e \"setTimeout(() => {}, 1500)\"");
+            try
+            {
+                TrayAppServices.HookTrayAppExitEvent(hooked);
+                TrayAppServices.HookTrayAppExitEvent(unhooked);
+                TrayAppServices.UnhookTrayAppExitEvent(unhooked);
+                second.WaitForExit();
+
+                await Until(() => Task.FromResult(hookedCalls > 0), "the hooked handler was not called");
+                Assert.Equal(0, unhookedCalls);
+            }
+            finally
+            {
+                TrayAppServices.UnhookTrayAppExitEvent(hooked);
+            }
+        }
+
+        [Fact]
+        public async Task UploadPage_ClosesItsSocketWithIt()
+        {
+            await Session();
+            Func<Task<int>> sockets = async () => (int)(await Post("/stub/link"))["sockets"];
+            var before = await sockets();
+            using (var ui = new UiThread())
+            {
+                var page = ui.Invoke(() => { var p = new UploadPage(Companion + "/portal/", new List<string>()); p.Show(); return p; });
+                await Until(async () => await sockets() > before, "the page's socket did not connect");
+
+                ui.Invoke(() => page.Close());
+
+                await Until(async () => await sockets() <= before, "the page's socket stayed open");
+            }
         }
 
         [Fact]

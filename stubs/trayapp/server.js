@@ -49,10 +49,11 @@
 //   POST /stub/flags?allowApp=0|1   sets the allowApp that testAppFlag reports (1 at start).
 //   POST /stub/notify?type=trayApp.session.end  emits `notification` {type} on /notification.
 //   GET  /stub/store   {userId, folders, documents:[{id, name, parentId, size, canViewMetadata}]}
-//   POST /stub/session?check=401,404,...&login=401   statuses the next session checks
-//     (checkUpdateSession) / logins answer, one each, then 200 again; replaces both
-//     queues, so a bare POST /stub/session resets them. Answer: the statuses that were
-//     still queued {check, login} (shows how many requests the code made).
+//   POST /stub/session?check=401,404,...&login=401&serverUrl=503   statuses the next session
+//     checks (checkUpdateSession) / logins / server address requests (config/serverUrl)
+//     answer, one each, then 200 again; replaces all three queues, so a bare POST
+//     /stub/session resets them. Answer: the statuses that were still queued
+//     {check, login, serverUrl} (shows how many requests the code made).
 'use strict';
 const http = require('http');
 const fs = require('fs');
@@ -243,8 +244,8 @@ function okToSave(d, transactionId) {
   return broadcast('OKToSave', { transactionId, tempPath: os.tmpdir(), latestPath: cacheCopy(d) });
 }
 
-// Statuses the next session checks / logins answer (POST /stub/session), then 200.
-const sessionQueue = { check: [], login: [] };
+// Statuses the next session checks / logins / server address requests answer (POST /stub/session), then 200.
+const sessionQueue = { check: [], login: [], serverUrl: [] };
 
 const config = {
   serverUrl: base, signinUrl: SIGNIN, openFileUrl: LANDING, saveFileUrl: LANDING, outlookLandingPageUrl: LANDING,
@@ -256,7 +257,10 @@ async function route(req, res, url) {
   let m;
 
   // config and session
-  if ((m = p.match(/^\/api\/v1\/config\/(\w+)$/)) && config[m[1]]) return text(res, config[m[1]]);
+  if ((m = p.match(/^\/api\/v1\/config\/(\w+)$/)) && config[m[1]]) {
+    const s = m[1] === 'serverUrl' && sessionQueue.serverUrl.shift();
+    return s ? send(res, s, { message: `stand-in server address: ${s}` }) : text(res, config[m[1]]);
+  }
   if (p === '/api/v1/sessionService/checkUpdateSession') {
     const s = sessionQueue.check.shift() || 200;
     return send(res, s, s < 300 ? { valid: true, userId: store.userId } : { message: `stand-in session check: ${s}` });
@@ -317,7 +321,7 @@ async function route(req, res, url) {
   }
   if (p === '/stub/session') {
     const left = Object.assign({}, sessionQueue);
-    for (const k of ['check', 'login']) sessionQueue[k] = (q.get(k) || '').split(',').filter(Boolean).map(Number);
+    for (const k of ['check', 'login', 'serverUrl']) sessionQueue[k] = (q.get(k) || '').split(',').filter(Boolean).map(Number);
     return send(res, 200, left);
   }
   if (p === '/stub/open') {

@@ -104,5 +104,13 @@ namespace CoreShared2013.BrowserUI
             _tcs = null;
         }
 
+        /// <summary>
+        /// The socket was opened for this dialog, so it is closed with it.
+        /// </summary>
+        protected override void Cleanup()
+        {
+            _socket.Dispose();
+        }
+
     }
 }

@@ -73,7 +73,7 @@ namespace CoreShared2013.TorbeTix
                     }
                     else
                     {
-                        System.Threading.Thread.Sleep(500);
+                        await Task.Delay(500);
                     }
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Text;
@@ -25,6 +26,8 @@ namespace CoreShared2013.TorbeTix
 		public string TrayAppServerUrl { get { return _trayAppServerUrl; } }
 		string _trayAppServerUrl = "http://localhost:51617";
 		HttpClient _trayAppServer;
+		// The process objects each exit handler was hooked on: unhooking must reach the same ones.
+		static readonly Dictionary<EventHandler, Process[]> _exitHooks = new Dictionary<EventHandler, Process[]>();
 
 		/// <summary>
 		/// Errors while hooking are logged and swallowed, so callers get no exit notice if a
@@ -35,6 +38,8 @@ namespace CoreShared2013.TorbeTix
 			try
 			{
 				var processes = Process.GetProcessesByName(TrayAppProcessName);
+				lock (_exitHooks)
+					_exitHooks[exited] = processes;
 				foreach (var proc in processes)
 				{
 					proc.EnableRaisingEvents = true;
@@ -52,7 +57,13 @@ namespace CoreShared2013.TorbeTix
 		/// </summary>
 		public static void UnhookTrayAppExitEvent(EventHandler exited)
 		{
-			var processes = Process.GetProcessesByName(TrayAppProcessName);
+			Process[] processes;
+			lock (_exitHooks)
+			{
+				if (!_exitHooks.TryGetValue(exited, out processes))
+					return;
+				_exitHooks.Remove(exited);
+			}
 			foreach (var proc in processes)
 			{
 				proc.EnableRaisingEvents = false;
