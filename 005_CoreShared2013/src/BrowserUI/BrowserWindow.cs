@@ -59,8 +59,7 @@ namespace CoreShared2013.BrowserUI
         {
             this.Cleanup();
             // Disposes the form once it is closed, after Cleanup has run, so the window cannot be
-            // shown again; on its own thread, as a close set off by a socket event runs on the
-            // socket's thread.
+            // shown again; posted, so that it runs once the closing is done.
             this.BeginInvoke(new Action(this.Dispose));
         }
 

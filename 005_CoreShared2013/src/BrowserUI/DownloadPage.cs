@@ -52,7 +52,7 @@ namespace CoreShared2013.BrowserUI
                     socket.Emit("OpenDone", jo, null);
                     // Setting DialogResult closes the modal dialog, so this must come after Path
                     // and Flags are stored.
-                    DialogResult = System.Windows.Forms.DialogResult.OK;
+                    this.BeginInvoke(new Action(() => DialogResult = System.Windows.Forms.DialogResult.OK));
                 });
 
                 socket.On("FileOpenedEdit", data =>
@@ -61,7 +61,7 @@ namespace CoreShared2013.BrowserUI
                     string transactionID = message.transactionId;
                     Path = message.latestPath;
                     Flags = message.flags;
-                    DialogResult = System.Windows.Forms.DialogResult.OK;
+                    this.BeginInvoke(new Action(() => DialogResult = System.Windows.Forms.DialogResult.OK));
                 });
             }
             else
@@ -74,7 +74,7 @@ namespace CoreShared2013.BrowserUI
                     string transactionID = message.transactionId;
                     Newtonsoft.Json.Linq.JArray filePaths = message.filePaths;
                     PathList = filePaths.ToObject<List<String>>();
-                    DialogResult = System.Windows.Forms.DialogResult.OK;
+                    this.BeginInvoke(new Action(() => DialogResult = System.Windows.Forms.DialogResult.OK));
                 });
             }
 

@@ -38,7 +38,7 @@ namespace CoreShared2013.BrowserUI
 
         /// <summary>
         /// Disposes the form on close so the browser control is released right after the window
-        /// goes; on its own thread, as a close set off by a socket event runs on the socket's thread.
+        /// goes; posted, so that it runs once the closing is done.
         /// </summary>
         private void GenericBrowserHost_FormClosed(object sender, FormClosedEventArgs e)
         {

@@ -56,7 +56,7 @@ namespace CoreShared2013.BrowserUI
                 catch (Exception)
                 {
                 }
-                this.DialogResult = DialogResult.OK;
+                this.BeginInvoke(new Action(() => DialogResult = DialogResult.OK));
 
             });
             _url = url;

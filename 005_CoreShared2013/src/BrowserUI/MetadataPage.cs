@@ -24,7 +24,7 @@ namespace CoreShared2013.BrowserUI
             _socket = new SocketIO(Config.trayUrl, "officeService");
             _socket.On("MetadataComplete", data =>
             {
-                this.DialogResult = DialogResult.OK;
+                this.BeginInvoke(new Action(() => DialogResult = DialogResult.OK));
             });
         }
 

@@ -23,7 +23,7 @@ namespace CoreShared2013.BrowserUI
 			_socket = new SocketIO(Config.trayUrl, "officeService");
 			_socket.On("MoveCopyComplete", data =>
 			{
-				this.DialogResult = DialogResult.OK;
+				this.BeginInvoke(new Action(() => DialogResult = DialogResult.OK));
 			});
 		}
 

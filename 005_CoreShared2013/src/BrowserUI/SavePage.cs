@@ -67,7 +67,7 @@ namespace CoreShared2013.BrowserUI
                 }
                 // Set after the Invoke call, so the dialog closes even when reopening the file
                 // threw and the error was only traced.
-                DialogResult = DialogResult.OK;
+                this.BeginInvoke(new Action(() => DialogResult = DialogResult.OK));
             });
             // Same sequence as "OKToSave", run when the service reports a save by file name.
             bRes = _socket.On("FileNameSave", (dynamic data) =>
@@ -97,7 +97,7 @@ namespace CoreShared2013.BrowserUI
                 {
                     System.Diagnostics.Trace.WriteLine(e.Message);
                 }
-                DialogResult = DialogResult.OK;
+                this.BeginInvoke(new Action(() => DialogResult = DialogResult.OK));
             });
             Uri = new Uri(uri);
             _SavePageBridge = new SavePageBridge(Browser, uri, OnFailed);

@@ -62,7 +62,7 @@ namespace CoreShared2013.BrowserUI
                     {
                     }
 
-                    DialogResult = System.Windows.Forms.DialogResult.OK;
+                    this.BeginInvoke(new Action(() => DialogResult = System.Windows.Forms.DialogResult.OK));
                 }
             );
 

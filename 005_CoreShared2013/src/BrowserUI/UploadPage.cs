@@ -77,7 +77,7 @@ namespace CoreShared2013.BrowserUI
            // Setting DialogResult closes the modal form once the service reports completion.
            bRes = _socket.On("UploadComplete", (results) =>
              {
-                 this.DialogResult = DialogResult.OK;
+                 this.BeginInvoke(new Action(() => DialogResult = DialogResult.OK));
              });
 
            Uri = new System.Uri(uri);
