@@ -131,9 +131,9 @@ namespace CoreShared2013
                         await task;
                     }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                Logger.Error("The action of " + control.Id + " failed", e);
             }
 
             IsExecuting = false;

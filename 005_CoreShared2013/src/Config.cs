@@ -72,7 +72,7 @@ namespace CoreShared2013
             try
             {
                 strTemp = (string)regKey.GetValue(strRegName);
-                RegKeyRoot.Close();
+                regKey.Close();
                 if (strTemp == null)
                 {
                     strTemp = "";
@@ -81,7 +81,7 @@ namespace CoreShared2013
             }
             catch (System.Exception)
             {
-                RegKeyRoot.Close();
+                regKey.Close();
                 return strTemp;
             }
         }
@@ -114,12 +114,12 @@ namespace CoreShared2013
             try
             {
                 nTemp = (int)regKey.GetValue(strRegName);
-                RegKeyRoot.Close();
+                regKey.Close();
                 return nTemp;
             }
             catch (System.Exception)
             {
-                RegKeyRoot.Close();
+                regKey.Close();
                 return nTemp;
             }
         }

@@ -47,7 +47,7 @@ namespace CoreShared2013
             // Logs go to %USERPROFILE%\.otcoresettings\plugin.log.
             file.FileName = Path.Combine(System.Environment.ExpandEnvironmentVariables("%USERPROFILE%"), ".otcoresettings", "plugin.log");
             
-            file.Layout = "${longdate} ${level} ${message} ${exception:format=tostring";
+            file.Layout = "${longdate} ${level} ${message} ${exception:format=tostring}";
 
             LoggingRule rule = new LoggingRule("*", LogLevel.Trace, file);
             config.LoggingRules.Add(rule);

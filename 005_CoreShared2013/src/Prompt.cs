@@ -30,6 +30,7 @@ namespace CoreShared2013
 
             // Owned by the host process's main window, so it blocks that window until it closes.
             form.ShowDialog(new WindowWrapper(Process.GetCurrentProcess().MainWindowHandle));    
+            form.Dispose();
         }
     }
 }

@@ -136,7 +136,8 @@ namespace CoreShared2013
             }
             catch (Exception)
             {
-
+                // Nothing was sent.
+                return false;
             }
 
             return bReady;

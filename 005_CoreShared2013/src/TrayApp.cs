@@ -40,7 +40,7 @@ namespace CoreShared2013
             // CodeBase is a URI, so LocalPath turns it into a file path, and GetFullPath then
             // collapses the ".." segment.
             var trayexe = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath), @"..", @"AlraViaCore.exe"));
-            new Process
+            using (var process = new Process
             {
                 StartInfo =
                 {
@@ -48,7 +48,8 @@ namespace CoreShared2013
                     CreateNoWindow = true,
                     Arguments = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName
                 }
-            }.Start();
+            })
+                process.Start();
         }
 
         public static Thread StartPromptThread()

@@ -577,10 +577,10 @@ namespace CoreShared2013.TorbeTix
                 var transactionID = Guid.NewGuid();
                 var transactionIDStr = transactionID.ToString();
 
-                // The display name is escaped with EscapeUriString. fileExt is appended exactly as
+                // The display name is escaped as a query value. fileExt is appended exactly as
                 // given.
                 uploadLoadPath = uploadLoadPath + "#/files?display=1&mode=1&id=" + transactionIDStr
-                    + "&fileName=" + Uri.EscapeUriString(displayFileName) + "&fileExtension=" + fileExt;
+                    + "&fileName=" + Uri.EscapeDataString(displayFileName) + "&fileExtension=" + fileExt;
 
                 var uploadPage = new CoreShared2013.BrowserUI.SavePage(uploadLoadPath, officeService, appInt);
                 uploadPage.StartPosition = FormStartPosition.CenterParent;
@@ -688,7 +688,15 @@ namespace CoreShared2013.TorbeTix
             }
             catch(Exception e)
             {
-
+                Logger.Info("TorbeTix> UploadAttachmentsWithUI ERROR: " + e.Message);
+            }
+            finally
+            {
+                if (officeService != null)
+                {
+                    Logger.Info("Dispose officeService socket");
+                    officeService.Dispose();
+                }
             }
 
             return listPaths;
