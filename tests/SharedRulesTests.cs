@@ -245,9 +245,9 @@ namespace Program.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task TrapAppServiceBase_TriesAFailedSetupAgain()
+        public async System.Threading.Tasks.Task TrayAppServiceBase_TriesAFailedSetupAgain()
         {
-            var service = new TrapAppServiceBase(null);
+            var service = new TrayAppServiceBase(null);
 
             Assert.False(await service.InitAsyn());
             Assert.False(await service.InitAsyn());

@@ -11,8 +11,8 @@ namespace CoreShared2013
     {
         public static void ShowAlert(String caption, String dialogText)
         {
-            WebBrowser button = new WebBrowser();
-            button.Dock = DockStyle.Fill;
+            WebBrowser browser = new WebBrowser();
+            browser.Dock = DockStyle.Fill;
             Form form = new Form();
             form.Width = 250;
             form.Height = 250;
@@ -20,13 +20,13 @@ namespace CoreShared2013
             form.FormBorderStyle = FormBorderStyle.None;
             form.StartPosition = FormStartPosition.CenterParent;
 
-            form.Controls.Add(button);
+            form.Controls.Add(browser);
 
             // caption is used only as the form title and dialogText is never shown; the content is
             // always the loading page.
             string html = CoreShared2013.SharedResources.GetConnectingHTML();
 
-            button.DocumentText = html;
+            browser.DocumentText = html;
 
             // Owned by the host process's main window, so it blocks that window until it closes.
             form.ShowDialog(new WindowWrapper(Process.GetCurrentProcess().MainWindowHandle));    

@@ -45,8 +45,6 @@ namespace CoreShared2013
 
         protected void Start(String serverUrlString, String channelName)
         {
-            var opts = new Quobject.SocketIoClientDotNet.Client.IO.Options();
-
             // The namespace is joined with a single slash, so a server URL that already ends in a
             // slash gives a double slash.
             Socket = IO.Socket(serverUrlString + "/" + channelName);
@@ -73,7 +71,7 @@ namespace CoreShared2013
         /// Blocks the calling thread with no timeout until the first connect or error event has
         /// arrived.
         /// </summary>
-        private Boolean WaitSockeReady()
+        private Boolean WaitSocketReady()
         {
             _tcsSocketReady.Task.Wait();
             return _tcsSocketReady.Task.Result;
@@ -89,7 +87,7 @@ namespace CoreShared2013
         {
             Boolean bReady = false;
             
-            bReady = WaitSockeReady();
+            bReady = WaitSocketReady();
             if (!bReady)
             {
                 Logger.Error("The socket failed to get connected");
@@ -115,7 +113,7 @@ namespace CoreShared2013
             JObject data,
             Action<Object> ack = null)
         {
-            Boolean bReady = WaitSockeReady();
+            Boolean bReady = WaitSocketReady();
             if (!bReady)
             {
                 Logger.Error("The socket failed to get connected");

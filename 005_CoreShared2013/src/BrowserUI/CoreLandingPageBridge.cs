@@ -65,9 +65,9 @@ namespace CoreShared2013.BrowserUI
                 StartDrop();
         }
 
-        public void SetDragFromOutlookStart(bool tOrf)
+        public void SetDragFromOutlookStart(bool started)
         { 
-            (this.ObjectForScripting as LandingPageCallback).SetDragFromOutlookStart(tOrf);
+            (this.ObjectForScripting as LandingPageCallback).SetDragFromOutlookStart(started);
         }
 
         public event Action StartDrop;

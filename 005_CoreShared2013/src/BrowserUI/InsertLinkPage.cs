@@ -33,15 +33,14 @@ namespace CoreShared2013.BrowserUI
             // ShowDialog, even when the link list could not be read.
             socket.On("LinksCreated", (data) =>
             {
-                dynamic dobj = JsonConvert.DeserializeObject(data.ToString());
-                string result = dobj.transactionId;
-                var str = dobj.links;
-                JArray ids = (JArray)str;
+                dynamic message = JsonConvert.DeserializeObject(data.ToString());
+                string transactionID = message.transactionId;
+                JArray links = (JArray)message.links;
                 try
                 {
                     // A link entry without "name" or "shareViewLink" throws, which stops the loop
                     // and leaves only the links read so far.
-                    foreach (JObject obj in ids)
+                    foreach (JObject obj in links)
                     {
                         var name = obj.GetValue("name").ToString();
                         var shareViewLink = obj.GetValue("shareViewLink").ToString();

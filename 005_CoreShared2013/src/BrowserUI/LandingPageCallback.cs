@@ -45,8 +45,7 @@ namespace CoreShared2013.BrowserUI
             dynamic metadata = new ExpandoObject();
             metadata.source = "Outlook";
             metadata.files = m_files;
-            string m = JsonConvert.SerializeObject(metadata);
-            return m;
+            return JsonConvert.SerializeObject(metadata);
         }
 
         public bool GetDragFromOutlook()
@@ -60,9 +59,9 @@ namespace CoreShared2013.BrowserUI
             m_files = files;
         }
 
-        public void SetDragFromOutlookStart(bool tOrf)
+        public void SetDragFromOutlookStart(bool started)
         {
-            m_startDragFromOutlook = tOrf;
+            m_startDragFromOutlook = started;
         }
 
         public void ClearDroppedFiles()

@@ -19,7 +19,7 @@ namespace CoreShared2013.BrowserUI
 		{
 			URI = new Uri(url);
 			webBrowserCtrl.Url = URI;
-			FormClosing += MergeCopyPage_FormClosing;
+			FormClosing += MoveCopyPage_FormClosing;
 			_socket = new SocketIO(Config.trayUrl, "officeService");
 			_socket.On("MoveCopyComplete", data =>
 			{
@@ -30,7 +30,7 @@ namespace CoreShared2013.BrowserUI
 		/// <summary>
 		/// Disposes this dialog's own socket so its handler cannot fire after the form is gone.
 		/// </summary>
-		private void MergeCopyPage_FormClosing(object sender, FormClosingEventArgs e)
+		private void MoveCopyPage_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			if (_socket != null)
 				_socket.Dispose();

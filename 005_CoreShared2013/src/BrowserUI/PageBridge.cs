@@ -17,7 +17,7 @@ namespace CoreShared2013.BrowserUI
         /// navigation targets a page outside PageURI, so the next matching page gets a fresh
         /// bridge.
         /// </summary>
-        bool _bridgIplace = false;
+        bool _bridgeInPlace = false;
         protected WebBrowser _browser;
 
         protected BrowserWindow BrowserWindow
@@ -45,7 +45,7 @@ namespace CoreShared2013.BrowserUI
 
         public bool HasBridge()
         {
-            return _bridgIplace;
+            return _bridgeInPlace;
         }
 
         public bool IsRightTarget(string forTargetUri)
@@ -56,7 +56,7 @@ namespace CoreShared2013.BrowserUI
             if (!forTargetUri.Equals("about:blank", StringComparison.OrdinalIgnoreCase) && (PageURI != null && IsUnderPageUri(forTargetUri)))
                 result = true;
             else
-                _bridgIplace = false;
+                _bridgeInPlace = false;
 
             return result;
         }
@@ -90,7 +90,7 @@ namespace CoreShared2013.BrowserUI
                 InjectJavascriptHelper(_browser, script);
 
             OnSetUpBridge();
-            _bridgIplace = true;
+            _bridgeInPlace = true;
         }
 
         protected virtual void OnSetUpBridge()

@@ -32,8 +32,7 @@ namespace CoreShared2013.BrowserUI
             dynamic metadata = new ExpandoObject();
             metadata.source = "Outlook";
             metadata.files = m_files;
-            string m = JsonConvert.SerializeObject(metadata);
-            return m;
+            return JsonConvert.SerializeObject(metadata);
         }
 
         public void UploadComplete()

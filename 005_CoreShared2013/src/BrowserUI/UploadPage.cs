@@ -40,15 +40,15 @@ namespace CoreShared2013.BrowserUI
                         string transactId = ((dynamic)data).transactionId;
 
                         // now prepear post file
-                        JArray _jsonFilesArray = new JArray();
+                        JArray filesArray = new JArray();
 
-                        foreach (var _filepath in filePaths)
+                        foreach (var filePath in filePaths)
                         {
                             JObject fileListInfo = new JObject();
                             fileListInfo.Add("FileType", 0);
                             fileListInfo.Add("Id", 0);
-                            fileListInfo.Add("FilePath", _filepath);
-                            fileListInfo.Add("FileName", Path.GetFileName(_filepath));
+                            fileListInfo.Add("FilePath", filePath);
+                            fileListInfo.Add("FileName", Path.GetFileName(filePath));
                             // Every file goes out with no collision strategy; duplicate names are
                             // caught separately by UploadCheck on the page.
                             fileListInfo.Add("CollisionStrategy", "none");
@@ -57,15 +57,15 @@ namespace CoreShared2013.BrowserUI
                             metaData.Add("ParentId", parentId);
                             fileListInfo.Add("MetaData", metaData);
 
-                            _jsonFilesArray.Add(fileListInfo);
+                            filesArray.Add(fileListInfo);
                         };
 
-                        JObject sbFileJson = new JObject();
+                        JObject uploadMessage = new JObject();
                         // FileArray is sent as a JSON string nested inside the object, not as a
                         // JSON array, so the receiver must parse it a second time.
-                        sbFileJson.Add("FileArray", JsonConvert.SerializeObject(_jsonFilesArray));
+                        uploadMessage.Add("FileArray", JsonConvert.SerializeObject(filesArray));
 
-                        bRes = _socket.Emit("UploadFiles", sbFileJson, null);
+                        bRes = _socket.Emit("UploadFiles", uploadMessage, null);
                     }));
                  
                 }catch(Exception e)
@@ -85,7 +85,7 @@ namespace CoreShared2013.BrowserUI
            _UploadPageBridge = new UploadPageBridge(Browser, uri);
 
            AddPageBridge(_UploadPageBridge);
-           _UploadPageBridge.SaveOptionHandler += (Action<object>)UploadFileCallBack;
+           _UploadPageBridge.SaveOptionHandler += UploadFileCallBack;
         }
        
 

@@ -44,7 +44,7 @@ namespace CoreShared2013.BrowserUI
             : base(webBrowser)
         {
             base.JSEmbeddedSource = "CoreShared2013.Resources.DesktopBridgeSavePage.js";
-            ObjectForScripting = new SavePageCallback((Action<object>)UploadFileCallBack);
+            ObjectForScripting = new SavePageCallback(UploadFileCallBack);
             PageURI = TorbeTix.Core.Instance().Config.SaveFileUrl;
         }
 
@@ -52,7 +52,7 @@ namespace CoreShared2013.BrowserUI
             : base(webBrowser)
         {
             base.JSEmbeddedSource = "CoreShared2013.Resources.DesktopBridgeSavePage.js";
-            ObjectForScripting = new UploadPageCallback((Action<object>)UploadFileCallBack);
+            ObjectForScripting = new UploadPageCallback(UploadFileCallBack);
             PageURI = uri;
         }
 

@@ -255,9 +255,7 @@ namespace CoreShared2013.TorbeTix
             string jsonPacket = Newtonsoft.Json.JsonConvert.SerializeObject(packet);
             // The JSON is encrypted with the embedded RSA public key, so only the holder of the
             // matching private key can read it.
-            var encrptPacket = Core.EncryptStringToBase64_RSA(jsonPacket);
-
-            return encrptPacket;
+            return Core.EncryptStringToBase64_RSA(jsonPacket);
         }
     }
 

@@ -550,7 +550,7 @@ namespace CoreShared2013.TorbeTix
             HttpRequestMessage request;
             HttpClient httpClient;
             SessionService sessionService;
-            string tcdAuthorization;
+            string token;
             string OTClientId;
 
 
@@ -558,7 +558,7 @@ namespace CoreShared2013.TorbeTix
 
             url = new Uri(uri);
             sessionService = Core.Instance().SessionService;
-            tcdAuthorization = sessionService.GetToken();
+            token = sessionService.GetToken();
             OTClientId = sessionService.GetOTClientID();
 
             httpClient = new HttpClient();
@@ -566,7 +566,7 @@ namespace CoreShared2013.TorbeTix
             {
                 httpClient.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; WOW64; Trident/6.0)");
                 // A header without a value (no session token) is sent empty rather than refused.
-                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", tcdAuthorization);
+                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", token);
                 httpClient.DefaultRequestHeaders.TryAddWithoutValidation("ot-client", OTClientId );
 
                 //

@@ -14,7 +14,7 @@ namespace CoreShared2013.TorbeTix
     /*
     SessionService class keeping track of OTUI session(s) 
     */
-    public class SessionService : TrapAppServiceBase
+    public class SessionService : TrayAppServiceBase
     {
         private Core _core;
 
@@ -257,8 +257,8 @@ namespace CoreShared2013.TorbeTix
             }
 
             //Start login dialog
-            LoginPage l = new LoginPage();
-            return l.Login() ? true : false;
+            LoginPage loginPage = new LoginPage();
+            return loginPage.Login() ? true : false;
         }
 
         /// <summary>

@@ -27,14 +27,13 @@ namespace CoreShared2013.TorbeTix
         {
             try
             {
-                string src = path;
                 userID = "";
                 docID = "";
 
                 string pattern = @"(\\\d+)";
                 char[] charsToTrim = { '\\' };
 
-                Match m = Regex.Match(src, pattern);
+                Match m = Regex.Match(path, pattern);
                 userID = m.Value.TrimStart(charsToTrim);
                 m = m.NextMatch();
                 docID = m.Value.TrimStart(charsToTrim);

@@ -9,12 +9,12 @@ using System.Net.NetworkInformation;
 
 namespace CoreShared2013.TorbeTix
 {
-    public class TrapAppServiceBase
+    public class TrayAppServiceBase
     {
         public TrayAppServices TrayApp { get; protected set; }
 
         private bool _bInit = false;
-        public TrapAppServiceBase(TrayAppServices trayApp)
+        public TrayAppServiceBase(TrayAppServices trayApp)
         {
             this.TrayApp = trayApp;
         }   
