@@ -131,10 +131,10 @@ namespace CorePowerPoint2013
                         // The "flags" field is itself JSON, so its string form is parsed a second
                         // time.
                         dynamic jsonObj = Newtonsoft.Json.JsonConvert.DeserializeObject(fileUserFlags);
-                        var opaque = jsonObj["canViewMetadata"];
+                        var canViewMetadata = jsonObj["canViewMetadata"];
                         // Metadata is shown only when canViewMetadata holds the boolean true. A
                         // missing key, false or any other value hides it.
-                        if (null != opaque && opaque.Type == JTokenType.Boolean && true == opaque.Value)
+                        if (null != canViewMetadata && canViewMetadata.Type == JTokenType.Boolean && true == canViewMetadata.Value)
                         {
                             _allowMetadata = true;
                         }

@@ -96,9 +96,9 @@ namespace CorePowerPoint2013
             bool retval = false;
             try
             {
-                var ActivePresentation = Globals.ThisAddIn.Application.ActivePresentation;
+                var activePresentation = Globals.ThisAddIn.Application.ActivePresentation;
                 string fileType = "pptx"; // Default for a new document
-                string fileName = ActivePresentation.FullName;
+                string fileName = activePresentation.FullName;
 
                 string directoryName = Path.GetDirectoryName(fileName);
                 // existing file
@@ -110,13 +110,13 @@ namespace CorePowerPoint2013
                 }
 
                 // Do not sync ribbon toggle files, just save them
-                if (ActivePresentation.Path.Contains(".otcoresettings"))
+                if (activePresentation.Path.Contains(".otcoresettings"))
                 {
-                    ActivePresentation.Save();
+                    activePresentation.Save();
                     retval = true;
                 }
                 else
-                    retval = await TorbeTix.Core.Instance().SaveFile(this, fileName, fileType, new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), null);
+                    retval = await TorbeTix.Core.Instance().SaveFile(this, fileName, fileType, new WindowWrapper(new IntPtr(Globals.ThisAddIn.Application.ActiveWindow.HWND)), null);
 
             }
             catch (Exception ex)
@@ -130,7 +130,7 @@ namespace CorePowerPoint2013
 
         public async Task<bool> OpenDocumentFromCore()
         {
-            Logger.Info("PPT: Calling OpenDocmentFromCore");
+            Logger.Info("PPT: Calling OpenDocumentFromCore");
 
             bool retval = false;
             long windowHandle = 0;
@@ -153,7 +153,7 @@ namespace CorePowerPoint2013
         public async Task<bool> InsertPictureFromCore()
         {
             var retval = false;
-            var sourceFiles = await TorbeTix.Core.Instance().DownloadFiles(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)));
+            var sourceFiles = await TorbeTix.Core.Instance().DownloadFiles(new WindowWrapper(new IntPtr(Globals.ThisAddIn.Application.ActiveWindow.HWND)));
 
             if (sourceFiles.Count > 0)
             {
@@ -177,37 +177,29 @@ namespace CorePowerPoint2013
 
         public async Task<bool> EditTags()
         {
-            var retval = false;
             var activePresentation = Globals.ThisAddIn.Application.ActivePresentation;
-            retval = await TorbeTix.Core.Instance().EditTags(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
-            return retval;
+            return await TorbeTix.Core.Instance().EditTags(new WindowWrapper(new IntPtr(Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
         }
 
 
         public async Task<bool> EditCollaborators()
         {
-            var retval = false;
             var activePresentation = Globals.ThisAddIn.Application.ActivePresentation;
-            retval = await TorbeTix.Core.Instance().EditCollaborators(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
-            return retval;
+            return await TorbeTix.Core.Instance().EditCollaborators(new WindowWrapper(new IntPtr(Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
         }
 
 
         public async Task<bool> EditComments()
         {
-            var retval = false;
             var activePresentation = Globals.ThisAddIn.Application.ActivePresentation;
-            retval = await TorbeTix.Core.Instance().EditComments(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
-            return retval;
+            return await TorbeTix.Core.Instance().EditComments(new WindowWrapper(new IntPtr(Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
         }
 
 
         public async Task<bool> EditMetaData()
         {
-            var retval = false;
             var activePresentation = Globals.ThisAddIn.Application.ActivePresentation;
-            retval = await TorbeTix.Core.Instance().EditMetaData(new WindowWrapper(new IntPtr((int)Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
-            return retval;
+            return await TorbeTix.Core.Instance().EditMetaData(new WindowWrapper(new IntPtr(Globals.ThisAddIn.Application.ActiveWindow.HWND)), activePresentation.Path);
         }
 
         void PowerPoint_event_PresentationSave(Presentation Pres)
@@ -328,7 +320,7 @@ namespace CorePowerPoint2013
             switch (id)
             {
                 case "Microsoft.PowerPoint.Presentation":
-                    retXML = global::CorePowerPoint2013.Properties.Resources.PowerPointRibbon.ToString();
+                    retXML = global::CorePowerPoint2013.Properties.Resources.PowerPointRibbon;
                     break;
             }
             return retXML;
@@ -379,9 +371,9 @@ namespace CorePowerPoint2013
             {
                 return;
             }
-            if (((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).IsCacheInitialized)
+            if (this.DataHost.IsCacheInitialized)
             {
-                ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).FillCachedData(this);
+                this.DataHost.FillCachedData(this);
             }
         }
 
@@ -403,21 +395,21 @@ namespace CorePowerPoint2013
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         private void StartCaching(string MemberName)
         {
-            ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).StartCaching(this, MemberName);
+            this.DataHost.StartCaching(this, MemberName);
         }
 
         [System.Diagnostics.DebuggerNonUserCode()]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         private void StopCaching(string MemberName)
         {
-            ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).StopCaching(this, MemberName);
+            this.DataHost.StopCaching(this, MemberName);
         }
 
         [System.Diagnostics.DebuggerNonUserCode()]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         private bool IsCached(string MemberName)
         {
-            return ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).IsCached(this, MemberName);
+            return this.DataHost.IsCached(this, MemberName);
         }
 
         [System.Diagnostics.DebuggerNonUserCode()]
@@ -457,7 +449,7 @@ namespace CorePowerPoint2013
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         private bool NeedsFill(string MemberName)
         {
-            return ((Microsoft.Office.Tools.ICachedDataProvider)this.DataHost).NeedsFill(this, MemberName);
+            return this.DataHost.NeedsFill(this, MemberName);
         }
 
         [System.Diagnostics.DebuggerNonUserCode()]
@@ -465,7 +457,7 @@ namespace CorePowerPoint2013
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
         protected override void OnShutdown()
         {
-            ((System.IDisposable)this.CustomTaskPanes).Dispose();
+            this.CustomTaskPanes.Dispose();
             base.OnShutdown();
         }
 
