@@ -120,10 +120,10 @@ namespace CoreWord2013
             if (resourceId != "")
             {
                 var ts = new TrayAppServices();
-                var theFlags = await ts.GetFileEntryAsync(resourceId, userId);
-                if (theFlags.Length > 0)
+                var fileEntry = await ts.GetFileEntryAsync(resourceId, userId);
+                if (fileEntry.Length > 0)
                 {
-                    var theData = JObject.Parse(theFlags);
+                    var theData = JObject.Parse(fileEntry);
                     var theFileFlags = theData.GetValue("flags").ToString();
                     if (theFileFlags.Length > 0)
                     {
