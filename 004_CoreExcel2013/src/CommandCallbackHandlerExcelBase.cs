@@ -115,12 +115,12 @@ namespace CoreExcel2013
                         if ((flags != null) && (flags.Length > 0))
                         {
                             dynamic flagsJson = JsonConvert.DeserializeObject(flags);
-                            var cvm = flagsJson["canViewMetadata"];
+                            var canViewMetadata = flagsJson["canViewMetadata"];
 
                             // Grants only when canViewMetadata is present and exactly true; a
                             // missing key or any other value clears the shared cache, which also
                             // affects TestAppFlagAsync's last answer.
-                            if (null != cvm && true == cvm.Value)
+                            if (null != canViewMetadata && true == canViewMetadata.Value)
                             {
                                 _allowMetadata = true;
                             }

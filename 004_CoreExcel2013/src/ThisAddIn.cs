@@ -229,28 +229,27 @@ namespace CoreExcel2013
         {
             try
             {
-                var Workbook = this.Application.ActiveWorkbook;
+                var activeWorkbook = this.Application.ActiveWorkbook;
 
-                var fname = Workbook.Name;
+                var fname = activeWorkbook.Name;
                 var fileType = "xlsx";
-                string wpath = Workbook.Path;
+                string wpath = activeWorkbook.Path;
                 if (wpath != null && wpath.Length > 0)
                 {
-                    wpath = Workbook.FullName;
+                    wpath = activeWorkbook.FullName;
                     fileType = System.IO.Path.GetExtension(wpath);
                     fileType = fileType.Trim('.');
                     fname = System.IO.Path.GetFileNameWithoutExtension(wpath);
                 }
 
-                if (Workbook.Path.Contains(".otcoresettings"))
+                if (activeWorkbook.Path.Contains(".otcoresettings"))
                 {
-                    Workbook.Save();
+                    activeWorkbook.Save();
                     return true;
                 }
 
 
-                var result = await TorbeTix.Core.Instance().SaveFile(this, fname, fileType, new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), null);
-                return result;
+                return await TorbeTix.Core.Instance().SaveFile(this, fname, fileType, new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), null);
             }
             catch (Exception e)
             {
@@ -261,7 +260,7 @@ namespace CoreExcel2013
 
         public async System.Threading.Tasks.Task<bool> OpenDocumentFromCore()
         {
-            CoreShared2013.Logger.Info("Excel: Calling OpenDocmentFromCore");
+            CoreShared2013.Logger.Info("Excel: Calling OpenDocumentFromCore");
             bool fileOpened = false;
 
             int wndHandle = 0;
@@ -277,7 +276,7 @@ namespace CoreExcel2013
                 {
                     fileOpened = true;
 
-                    CoreShared2013.Logger.Info("Excel: Opening File: " + fResult.FilePath.ToString());
+                    CoreShared2013.Logger.Info("Excel: Opening File: " + fResult.FilePath);
                     var wb = this.Application.Workbooks.Open(fResult.FilePath);
                     CheckRibbonFlagsAsync(wb);
                 }
@@ -295,10 +294,10 @@ namespace CoreExcel2013
             {
                 fileInserted = true;
                 // A chart sheet holds shapes too, so the active sheet is not cast to a worksheet.
-                dynamic activeWorksheet = this.Application.ActiveWorkbook.ActiveSheet;
+                dynamic activeSheet = this.Application.ActiveWorkbook.ActiveSheet;
                 foreach (string path in paths)
                 {
-                    activeWorksheet.Shapes.AddPicture(path, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, 10, 10, 300, 300);
+                    activeSheet.Shapes.AddPicture(path, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, 10, 10, 300, 300);
                 }
             }
 
@@ -330,8 +329,8 @@ namespace CoreExcel2013
 
         public void InsertPicture(string path)
         {
-            dynamic activeWorksheet = this.Application.ActiveWorkbook.ActiveSheet;
-            activeWorksheet.Shapes.AddPicture(path, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, 10, 10, 300, 300);
+            dynamic activeSheet = this.Application.ActiveWorkbook.ActiveSheet;
+            activeSheet.Shapes.AddPicture(path, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, 10, 10, 300, 300);
         }
 
         public void InsertFile(string path)
@@ -363,7 +362,7 @@ namespace CoreExcel2013
             string uixml = null;
             if (id == "Microsoft.Excel.Workbook")
             {
-                uixml = CoreExcel2013.Properties.Resources.ExcelRibbon.ToString();
+                uixml = CoreExcel2013.Properties.Resources.ExcelRibbon;
             }
 
             return uixml;
@@ -371,34 +370,26 @@ namespace CoreExcel2013
 
         public async System.Threading.Tasks.Task<bool> EditTags()
         {
-            bool fileEdited = false;
             var activeWb = this.Application.ActiveWorkbook;
-            fileEdited = await TorbeTix.Core.Instance().EditTags(new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), activeWb.Path);
-            return fileEdited;
+            return await TorbeTix.Core.Instance().EditTags(new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), activeWb.Path);
         }
 
         public async System.Threading.Tasks.Task<bool> EditCollaborators()
         {
-            bool fileEdited = false;
             var activeWb = this.Application.ActiveWorkbook;
-            fileEdited = await TorbeTix.Core.Instance().EditCollaborators(new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), activeWb.Path);
-            return fileEdited;
+            return await TorbeTix.Core.Instance().EditCollaborators(new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), activeWb.Path);
         }
 
         public async System.Threading.Tasks.Task<bool> EditComments()
         {
-            bool fileEdited = false;
             var activeWb = this.Application.ActiveWorkbook;
-            fileEdited = await TorbeTix.Core.Instance().EditComments(new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), activeWb.Path);
-            return fileEdited;
+            return await TorbeTix.Core.Instance().EditComments(new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), activeWb.Path);
         }
 
         public async System.Threading.Tasks.Task<bool> EditMetaData()
         {
-            bool fileEdited = false;
             var activeWb = this.Application.ActiveWorkbook;
-            fileEdited = await TorbeTix.Core.Instance().EditMetaData(new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), activeWb.Path);
-            return fileEdited;
+            return await TorbeTix.Core.Instance().EditMetaData(new WindowWrapper(new System.IntPtr(this.Application.ActiveWindow.Hwnd)), activeWb.Path);
         }
 
         #region VSTO generated code
