@@ -108,11 +108,11 @@ namespace CoreOutlook
                 // The cast requires the value to be stored as a DWORD. Only 1 (prompt) and 2
                 // (always upload) are recognized; any other value, or a missing value, gives NONE.
                 int i = (int)keyvalue;
-                if (i == 1)
+                if (i == (int)ITAttachmentPolicy.PROMPT)
                 {
                     result = ITAttachmentPolicy.PROMPT;
                 }
-                else if (i == 2)
+                else if (i == (int)ITAttachmentPolicy.UPLOADTOCORE)
                 {
                     result = ITAttachmentPolicy.UPLOADTOCORE;
                 }
@@ -171,9 +171,9 @@ namespace CoreOutlook
                 global::CoreOutlook.Properties.Resources.email_core_icon_blue_60.Save(coreLogoPath);
 
                 m.Attachment coreLogo = _attachments.Add(coreLogoPath, m.OlAttachmentType.olEmbeddeditem, null, "core logo");
-                string coreLogoContendId = Guid.NewGuid().ToString();
-                coreLogo.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", coreLogoContendId);
-                htmlTemplate = htmlTemplate.Replace("{{coreLogo}}", coreLogoContendId);
+                string coreLogoContentId = Guid.NewGuid().ToString();
+                coreLogo.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", coreLogoContentId);
+                htmlTemplate = htmlTemplate.Replace("{{coreLogo}}", coreLogoContentId);
                 #endregion
 
                 #region build links
@@ -286,8 +286,8 @@ namespace CoreOutlook
                         {
                             // Adds the marker only if no attachment already carries the Links tag,
                             // so the message has at most one marker. Position 1 places it first.
-                            var linkAtata = _attachments.Add(linksPath, m.OlAttachmentType.olEmbeddeditem, 1, "Core Links");
-                            linkAtata.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/string/{FFF40745-D92F-4C11-9E14-92701F001EB3}/AlraVia.Core", "AlraVia.Core.Links");
+                            var linksAttachment = _attachments.Add(linksPath, m.OlAttachmentType.olEmbeddeditem, 1, "Core Links");
+                            linksAttachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/string/{FFF40745-D92F-4C11-9E14-92701F001EB3}/AlraVia.Core", "AlraVia.Core.Links");
                         }
                         #endregion
                         result = true;

@@ -28,14 +28,14 @@ namespace CoreOutlook
 
                 // A single link attachment hides the menu for the whole selection. The loop still
                 // reads every attachment.
-                foreach (Attachment s in attSel)
+                foreach (Attachment attachment in attSel)
                 {
                     dynamic custProp = null;
                     try
                     {
                         // Attachments without this named property throw here, and custProp stays
                         // null.
-                        custProp = s.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/string/{FFF40745-D92F-4C11-9E14-92701F001EB3}/AlraVia.Core");
+                        custProp = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/string/{FFF40745-D92F-4C11-9E14-92701F001EB3}/AlraVia.Core");
                     }
                     catch (Exception) // Not a big problem, it means the attachment is not a link attachment
                     {

@@ -123,10 +123,10 @@ namespace CoreOutlook
                         // The target is picked by the caption of the window just before it in
                         // z-order, not by its own caption.
                         IntPtr hwndSibling = Win32.GetWindow(Window, GW_HWNDPREV);
-                        String captionOfSibing = GetCaptionOfWindow(hwndSibling);
+                        String captionOfSibling = GetCaptionOfWindow(hwndSibling);
                         // Contains, so any caption holding sibWndCaption as a substring matches;
                         // an empty sibWndCaption matches the first candidate.
-                        if(captionOfSibing.Contains(sibWndCaption))
+                        if(captionOfSibling.Contains(sibWndCaption))
                         {
                             return true;
                         }
@@ -232,12 +232,12 @@ namespace CoreOutlook
         }
 
         public Boolean RegisterDropTarget(IntPtr hWndSearchRoot, string grandParentWndClsName, string parentWndClsName,
-            string targetWndClsName, string captionOfPreviousSinWnd)
+            string targetWndClsName, string captionOfPreviousSibWnd)
         {
             Boolean success = false;
 
             IntPtr hWnd = FindTargetWindow(hWndSearchRoot, grandParentWndClsName, parentWndClsName, targetWndClsName,
-                captionOfPreviousSinWnd);
+                captionOfPreviousSibWnd);
             success = DoRegisterDropTarget(hWnd);
 
             return success;
@@ -298,16 +298,16 @@ namespace CoreOutlook
                 return false;
             }
             _OriginalDropTargetInterfaceRaw = handle;
-            int unRegOk = -1;
+            int registerResult = -1;
             {
                 // RegisterDragDrop fails on a window that already has a target, so the existing
                 // one must be revoked first; if revoke fails nothing is registered and false is
                 // returned.
                 int ok = Win32.RevokeDragDrop(hWnd);
                 if (ok == Win32.S_OK)
-                    unRegOk = Win32.RegisterDragDrop(hWnd, this);
+                    registerResult = Win32.RegisterDragDrop(hWnd, this);
             }
-            if (unRegOk == Win32.S_OK)
+            if (registerResult == Win32.S_OK)
             {
                 _hWnd = hWnd;
             }
@@ -317,7 +317,7 @@ namespace CoreOutlook
             _OriginalDropTargetInterfaceRaw = Win32.GetProp(hWnd, "OleDropTargetInterface");
 
 
-            return unRegOk == Win32.S_OK;
+            return registerResult == Win32.S_OK;
         }
 
         public bool UnRegisterDropHandler()
@@ -327,7 +327,7 @@ namespace CoreOutlook
 
         public bool UnRegisterDropHandler(IntPtr hWnd)
         {
-            int result = 0;
+            int result = Win32.S_OK;
             // Revoke comes first so the saved original can be registered again; the handler is
             // released afterwards, and the field is cleared so a second call does not register it
             // twice.
@@ -349,7 +349,7 @@ namespace CoreOutlook
         /// </summary>
         public virtual int DragEnter(IntPtr pDataObj, Win32.MK grfKeyState, Win32.POINT pt, ref DragDropEffects pdwEffect)
         {
-            int result = 0;
+            int result = Win32.S_OK;
             if (_OriginalDropTargetInterface != null)
             {
                 result = _OriginalDropTargetInterface.DragEnter(pDataObj, grfKeyState, pt, ref pdwEffect);
@@ -359,7 +359,7 @@ namespace CoreOutlook
 
         public virtual int DragOver(Win32.MK grfKeyState, Win32.POINT pt, ref DragDropEffects pdwEffect)
         {
-            int result = 0;
+            int result = Win32.S_OK;
             if (_OriginalDropTargetInterface != null)
             {
                 try
@@ -384,7 +384,7 @@ namespace CoreOutlook
                 _OriginalDropTargetInterface.DragLeave();
             }
 
-            return 0;
+            return Win32.S_OK;
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace CoreOutlook
         /// </summary>
         public virtual int DragDrop(IntPtr pDataObj, Win32.MK grfKeyState, Win32.POINT pt, ref DragDropEffects pdwEffect)
         {
-            int result = 0;
+            int result = Win32.S_OK;
 
             return result;
         }
@@ -416,7 +416,7 @@ namespace CoreOutlook
             System.Runtime.InteropServices.ComTypes.IDataObject iDataObject = GetComIDataObject(dataObject);
             if (iDataObject == null)
                 return null;
-            var ddataObject = new System.Windows.Forms.DataObject((object)iDataObject);
+            var ddataObject = new System.Windows.Forms.DataObject(iDataObject);
             string[] formats = ddataObject.GetFormats();
             return formats;
         }
@@ -488,7 +488,7 @@ namespace CoreOutlook
                 FormatETC.cfFormat = (short)CF.UNICODETEXT;
                 FormatETC.dwAspect = System.Runtime.InteropServices.ComTypes.DVASPECT.DVASPECT_CONTENT;
                 FormatETC.lindex = -1;
-                FormatETC.ptd = new IntPtr(0);
+                FormatETC.ptd = IntPtr.Zero;
                 FormatETC.tymed = System.Runtime.InteropServices.ComTypes.TYMED.TYMED_HGLOBAL;
 
                 System.Runtime.InteropServices.ComTypes.STGMEDIUM ssm = new System.Runtime.InteropServices.ComTypes.STGMEDIUM();
@@ -588,7 +588,7 @@ namespace CoreOutlook
             System.Runtime.InteropServices.ComTypes.IDataObject iDataObject = GetComIDataObject(dataObject);
             if (iDataObject == null)
                 return result;
-            var ddataObject = new System.Windows.Forms.DataObject((object)iDataObject);
+            var ddataObject = new System.Windows.Forms.DataObject(iDataObject);
 
             OutlookDataObject outlookDataObject = new OutlookDataObject(ddataObject);
             string formatFileName = GetFileFormatString(dataObject);
@@ -682,9 +682,8 @@ namespace CoreOutlook
         /// </summary>
         public static string CleanUnhandledChars(string filename)
         {
-            string s1 = "’";
 
-            filename = filename.Replace(s1, "'");
+            filename = filename.Replace("’", "'");
             filename = filename.Replace("“", "");
             filename = filename.Replace("”", "");
             filename = filename.Replace("é", "e"); 
@@ -704,7 +703,7 @@ namespace CoreOutlook
             System.Runtime.InteropServices.ComTypes.IDataObject iDataObject = GetComIDataObject(dataObject);
             if (iDataObject == null)
                 return result;
-            var ddataObject = new System.Windows.Forms.DataObject((object)iDataObject);
+            var ddataObject = new System.Windows.Forms.DataObject(iDataObject);
 
             OutlookDataObject outlookDataObject = new OutlookDataObject(ddataObject);
             string formatFileName = GetFileFormatString(dataObject);
@@ -720,14 +719,14 @@ namespace CoreOutlook
                 string fileNameWithoutPath = fileName[i];
                 fileNameWithoutPath = CleanUnhandledChars(fileNameWithoutPath);
 
-                int maxFilePathLengh = 210;
+                int maxFilePathLength = 210;
                 int tempPathLength = Path.GetTempPath().Length;
 
                 // Keeps temp path plus name within 210 chars; e.g. temp path 40 and name 200 gives
                 // a 170-char prefix, with the extension appended again.
-                if (fileNameWithoutPath.Length + tempPathLength> maxFilePathLengh )
+                if (fileNameWithoutPath.Length + tempPathLength> maxFilePathLength )
                 {
-                    fileNameWithoutPath = fileNameWithoutPath.Substring(0, maxFilePathLengh - tempPathLength)
+                    fileNameWithoutPath = fileNameWithoutPath.Substring(0, maxFilePathLength - tempPathLength)
                         + Path.GetExtension(fileNameWithoutPath);
                 }
 
@@ -777,7 +776,7 @@ namespace CoreOutlook
             System.Runtime.InteropServices.ComTypes.IDataObject iDataObject = GetComIDataObject(dataObject);
             if (iDataObject == null)
                 return null;
-            var ddataObject = new System.Windows.Forms.DataObject((object)iDataObject);
+            var ddataObject = new System.Windows.Forms.DataObject(iDataObject);
             String[] formatsWinForm = ddataObject.GetFormats();
             if (formatsWinForm.Contains("FileDrop"))
             {
@@ -809,7 +808,7 @@ namespace CoreOutlook
             FormatETC.cfFormat = (short)format.Id;
             FormatETC.dwAspect = System.Runtime.InteropServices.ComTypes.DVASPECT.DVASPECT_CONTENT;
             FormatETC.lindex = -1;
-            FormatETC.ptd = new IntPtr(0);
+            FormatETC.ptd = IntPtr.Zero;
             FormatETC.tymed = System.Runtime.InteropServices.ComTypes.TYMED.TYMED_HGLOBAL;
             STGMEDIUM sm;
             // The medium is taken from a WinForms data object that builds the FileDrop list, then

@@ -33,7 +33,7 @@ namespace CoreOutlook
 
         public override int DragDrop(IntPtr pDataObj, Win32.MK grfKeyState, Win32.POINT pt, ref DragDropEffects pdwEffect)
         {
-            int result = 0;
+            int result = Win32.S_OK;
 
             object nativeObj = System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(pDataObj);
 

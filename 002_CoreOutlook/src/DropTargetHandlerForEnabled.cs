@@ -17,7 +17,7 @@ namespace CoreOutlook
 
         public override int DragEnter(IntPtr pDataObj, Win32.MK grfKeyState, Win32.POINT pt, ref DragDropEffects pdwEffect)
         {
-            int result = 0;
+            int result = Win32.S_OK;
             if (IsFromCore(pDataObj))
             {
                 // Remembered so DragOver and DragLeave for the same drag skip the original target,
@@ -37,7 +37,7 @@ namespace CoreOutlook
 
         public override int DragOver(Win32.MK grfKeyState, Win32.POINT pt, ref DragDropEffects pdwEffect)
         {
-            int result = 0;
+            int result = Win32.S_OK;
             if (_enable)
             {
                 pdwEffect = DragDropEffects.Move;
@@ -56,7 +56,7 @@ namespace CoreOutlook
                 // Cleared on leave so the next drag is checked again; after a drop the next
                 // DragEnter decides it afresh.
                 _enable = false;
-                return 0;
+                return Win32.S_OK;
             }
             return base.DragLeave();
         }

@@ -3,14 +3,13 @@ namespace CoreOutlook
     using System;
     using System.IO;
     using Microsoft.Office.Interop.Outlook;
-    using EOutlook = Microsoft.Office.Interop.Outlook;
 
     /// <summary>
     /// Saves a MailItem to a temporary .msg file.
     /// </summary>
     internal class FileSaver
     {
-        private EOutlook.MailItem _mail = null;
+        private MailItem _mail = null;
 
         public FileSaver(MailItem mail)
         {

@@ -117,7 +117,7 @@ namespace CoreOutlook
                           _Explorer,
                           null) as OutlookMailItem;
 
-            var t = CoreShared2013.TorbeTix.Core.Instance().DownloadFilesAsync(e.UriFileDrop);
+            var downloadTask = CoreShared2013.TorbeTix.Core.Instance().DownloadFilesAsync(e.UriFileDrop);
             // The thread blocks until the download ends, checking every 3 seconds, so even an
             // instant download holds the drop for at least 3 s.
             Cursor.Current = Cursors.WaitCursor;
@@ -125,21 +125,21 @@ namespace CoreOutlook
             {
                 System.Threading.Thread.Sleep(3000);
             }
-            while (!(t.IsCompleted));
+            while (!(downloadTask.IsCompleted));
             Cursor.Current = Cursors.Default;
             // Read only after completion; a faulted task throws here.
-            var results = t.Result;
+            var results = downloadTask.Result;
 
             // Attach the file to the email
             OutlookItem oItem = OutlookItem.Alloc(currentItem);
-            OutlookAttachments dynItem = oItem.Attachments as OutlookAttachments;
+            OutlookAttachments attachments = oItem.Attachments as OutlookAttachments;
 
             foreach (var filename in results)
             {
                 // Empty names in the results are skipped.
                 if (!string.IsNullOrEmpty(filename))
                 {
-                    dynItem.Add(filename,
+                    attachments.Add(filename,
                         Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue,
                         System.Reflection.Missing.Value,
                         System.Reflection.Missing.Value
@@ -170,13 +170,13 @@ namespace CoreOutlook
 
                 // Attach the file to the email
                 OutlookItem oItem = OutlookItem.Alloc(currentItem);
-                OutlookAttachments dynItem = oItem.Attachments as OutlookAttachments;
+                OutlookAttachments attachments = oItem.Attachments as OutlookAttachments;
 
                 foreach (var filename in copyOfFileList)
                 {
                     if (!string.IsNullOrEmpty(filename))
                     {
-                        dynItem.Add(filename,
+                        attachments.Add(filename,
                             Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue,
                             System.Reflection.Missing.Value,
                             System.Reflection.Missing.Value

@@ -33,7 +33,7 @@ namespace CoreOutlook
         /// </summary>
         public override int DragEnter(IntPtr pDataObj, Win32.MK grfKeyState, Win32.POINT pt, ref DragDropEffects pdwEffect)
         {
-            int retVal = 0;
+            int retVal = Win32.S_OK;
 
             if (IsFromCore(pDataObj))
             {
@@ -53,7 +53,7 @@ namespace CoreOutlook
 
         public override int DragOver(Win32.MK grfKeyState, Win32.POINT pt, ref DragDropEffects pdwEffect)
         {
-            int retVal = 0;
+            int retVal = Win32.S_OK;
 
             // DragOver has no data object to inspect, so it reuses the decision made in DragEnter.
             if (_disable)
@@ -75,7 +75,7 @@ namespace CoreOutlook
             if (_disable)
             {
                 _disable = false;
-                return 0;
+                return Win32.S_OK;
             }
 
             return base.DragLeave();
@@ -191,7 +191,7 @@ namespace CoreOutlook
         /// <returns>HRESULT</returns>
         public override int DragDrop(IntPtr pDataObj, Win32.MK grfKeyState, Win32.POINT pt, ref DragDropEffects pdwEffect)
         {
-            int retVal = 0;
+            int retVal = Win32.S_OK;
             Logger.Info("DropTargetHandlerWebBrowser::DragDrop pDataObject:" + pDataObj);
             List<SimpleFileInfo> fileDrop = this.GetFileInfo(pDataObj);
             Logger.Info("Retrieved file info list:" + JsonConvert.SerializeObject(fileDrop));

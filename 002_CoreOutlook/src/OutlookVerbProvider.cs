@@ -236,7 +236,7 @@ namespace CoreOutlook
             // their contents into the item.
             Microsoft.Office.Interop.Outlook.MailItem mail = Globals.ThisAddIn.Application.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem) as Microsoft.Office.Interop.Outlook.MailItem;
 
-            OutlookItem mailItem = OutlookItem.Alloc((object)mail);
+            OutlookItem mailItem = OutlookItem.Alloc(mail);
             Microsoft.Office.Interop.Outlook.Attachments attachments = mailItem.Attachments as Microsoft.Office.Interop.Outlook.Attachments;
 
             // Empty or null entries in the returned list are skipped both when attaching and when
@@ -282,7 +282,7 @@ namespace CoreOutlook
 
                         Microsoft.Office.Interop.Outlook.MailItem mail = Globals.ThisAddIn.Application.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem) as Microsoft.Office.Interop.Outlook.MailItem;
 
-                        OutlookItem mailItem = OutlookItem.Alloc((object)mail);
+                        OutlookItem mailItem = OutlookItem.Alloc(mail);
                         Microsoft.Office.Interop.Outlook.Attachments attachments = mailItem.Attachments as Microsoft.Office.Interop.Outlook.Attachments;
 
                         //loading header logo
@@ -293,28 +293,28 @@ namespace CoreOutlook
                         Microsoft.Office.Interop.Outlook.Attachment headerLogoAttachment = attachments.Add(headerLogoFileName, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, null, "header logo");
 
                         Guid headerCid = Guid.NewGuid();
-                        string headerAymtpCid = headerCid.ToString();
+                        string headerContentId = headerCid.ToString();
                         // 0x3712001E is the MAPI attachment content-ID property (string type). The
                         // template refers to the image by this id, so inline display depends on
                         // the same GUID appearing in both places.
-                        headerLogoAttachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", headerAymtpCid);
+                        headerLogoAttachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", headerContentId);
 
                         // The replacement must happen before the body is assigned. Each {{...}}
                         // placeholder has to appear in the embedded HTML template, or the image
                         // stays unreferenced and shows as a plain attachment.
-                        docString = docString.Replace("{{headerLogo}}", headerAymtpCid);
+                        docString = docString.Replace("{{headerLogo}}", headerContentId);
 
                         string coreLogoFileName = tempDir + "email_core_icon_blue_60.png";
                         CoreOutlook.Properties.Resources.email_core_icon_blue_60.Save(coreLogoFileName);
 
-                        Microsoft.Office.Interop.Outlook.Attachment logoAttachement = attachments.Add(coreLogoFileName, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, null, "core logo");
+                        Microsoft.Office.Interop.Outlook.Attachment coreLogoAttachment = attachments.Add(coreLogoFileName, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, null, "core logo");
 
                         Guid cid = Guid.NewGuid();
-                        string aymtpCid = cid.ToString();
+                        string coreLogoContentId = cid.ToString();
 
-                        logoAttachement.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", aymtpCid);
+                        coreLogoAttachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", coreLogoContentId);
 
-                        docString = docString.Replace("{{coreLogo}}", aymtpCid);
+                        docString = docString.Replace("{{coreLogo}}", coreLogoContentId);
 
                         Dictionary<string, string> urls = await TorbeTix.Core.Instance().GetLinkURLsAsync(selectedObjs);
 
@@ -372,13 +372,13 @@ namespace CoreOutlook
             if (email == null)
                 return false;
 
-            var fmailItem = email.Reply();
+            var replyItem = email.Reply();
 
-            fmailItem.Display(Missing.Value);
+            replyItem.Display(Missing.Value);
 
             // The downloaded .msg file cannot be deleted while the original and the reply item
             // still reference it, so deletion is deferred until those references are released.
-            DelayedDeleteFilesAfterInspectorClosed(fileNames, email, fmailItem);
+            DelayedDeleteFilesAfterInspectorClosed(fileNames, email, replyItem);
 
             return true;
         }
@@ -391,11 +391,11 @@ namespace CoreOutlook
             if (email == null)
                 return false;
 
-            var fmailItem = email.Forward();
+            var forwardItem = email.Forward();
 
-            fmailItem.Display(Missing.Value);
+            forwardItem.Display(Missing.Value);
 
-            DelayedDeleteFilesAfterInspectorClosed(fileNames, email, fmailItem);
+            DelayedDeleteFilesAfterInspectorClosed(fileNames, email, forwardItem);
 
             return true;
         }

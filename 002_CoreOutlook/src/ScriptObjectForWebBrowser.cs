@@ -63,7 +63,7 @@ namespace CoreOutlook
             if (filePath != null && filePath.Length == 0)
                 throw new Exception("Cannot open file:" + filePath);
 
-            MemoryStream fs = new MemoryStream();
+            MemoryStream memoryStream = new MemoryStream();
             FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             if (stream == null)
                 throw new Exception("Cannot open file:" + filePath);
@@ -74,15 +74,15 @@ namespace CoreOutlook
             // Copies in 1024-byte chunks into memory until ReadAsync returns zero.
             while ((readLength = await stream.ReadAsync(readBuffer, 0, readBuffer.Length)) != 0)
             {
-                fs.Write(readBuffer, 0, readLength);
+                memoryStream.Write(readBuffer, 0, readLength);
             }
             long size = stream.Length;
             stream.Close();
 
-            buff = new byte[fs.Length];
-            fs.Position = 0;
-            fs.Read(buff, 0, (Int32)size);
-            fs.Close();
+            buff = new byte[memoryStream.Length];
+            memoryStream.Position = 0;
+            memoryStream.Read(buff, 0, (Int32)size);
+            memoryStream.Close();
 
             return buff;
         }

@@ -102,11 +102,10 @@ namespace CoreOutlook
                 _MyWndProc = MyWndProc;
                 // The returned previous procedure is kept so that unhandled messages can be
                 // forwarded and the procedure restored later.
-                _OldWndProc = (IntPtr)Win32.SetWindowLongPtr(
+                _OldWndProc = Win32.SetWindowLongPtr(
                     hWindow,
                     Win32.WindowLongFlags.GWL_WNDPROC,
                     Marshal.GetFunctionPointerForDelegate(_MyWndProc));
-                int LastError = Marshal.GetLastWin32Error();
             }
         }
 
@@ -209,12 +208,12 @@ namespace CoreOutlook
             }
             if (!args.Handled)
             {
-                return (IntPtr)Win32.CallWindowProc(_OldWndProc, hWnd, Msg, wParam, lParam);
+                return Win32.CallWindowProc(_OldWndProc, hWnd, Msg, wParam, lParam);
             }
             else
             {
                 // A handled message returns 0 to Windows without reaching the previous procedure.
-                return (IntPtr)0;
+                return IntPtr.Zero;
             }
         }
 
@@ -278,16 +277,16 @@ namespace CoreOutlook
             }
 
             // Call the method to see if this is the window
-            bool b = p.FindWindow(hWnd);
+            bool found = p.FindWindow(hWnd);
 
             // If we got a hit save it
-            if (b)
+            if (found)
             {
                 p.Result = hWnd;
             }
 
             // Return false indicates we've found our match and want to stop
-            return !b;
+            return !found;
         }
     }
 
